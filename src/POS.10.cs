@@ -13,13 +13,10 @@ namespace Business.BusinessPOS
 	using System.Data;
 	using System.Drawing;
 	using System.Windows.Forms;
-	using Business.BusinessDocument;
 	using Business.Sys;
 	using Business.Sheets;
-	using XmlForm.Sys;
 	using XmlForm.XSheet;
 	using XmlForm.XForm;
-	using Business.BasicsData;
 	using C1.Win.C1TrueDBGrid;
 	using XmlForm.XReport;
 

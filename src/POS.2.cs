@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Windows.Forms;
 
-using Business.Data.Factory;
 using Business.Sys;
 
 namespace Business.BusinessPOS

@@ -3,13 +3,8 @@ using System.Data;
 using System.Windows.Forms;
 using XmlForm.XForm;
 using XmlForm.XSheet;
-using XmlForm.Sys;
 using XmlForm.XReport;
-using Business.Service;
 using Business.Sys;
-using Business.BusinessServices;
-using Business.BusinessSys;
-using Business.BusinessSheet;
 
 namespace Business.BusinessPOS
 {

@@ -9,7 +9,6 @@ using System.Runtime.InteropServices;
 using Business.Sys;
 using XmlForm;
 using XmlForm.XSheet;
-using BusinessDocument;
 using System.Resources;
 using System.Security.Principal;
 

@@ -4,14 +4,12 @@ using System.Data;
 
 using Business.Sys;
 
-using XmlForm.Sys;
 using XmlForm.XSheet;
 using System.IO;
 
 using C1.Win.C1TrueDBGrid;
 using XmlForm.DataAccessProxy;
 
-using BusinessSys;
 
 namespace Business.BusinessPOS
 {
@@ -388,8 +386,8 @@ namespace Business.BusinessPOS
                 {
                     Application.DoEvents();
 
-                    Wait cw = new Wait();
-                    cw.ShowText = "正在保存上次断网后的数据，请稍侯...";
+                    POSBack cw = new POSBack();
+                    cw.BackText = "正在保存上次断网后的数据，请稍侯...";
                     cw.Show();
                     Application.DoEvents();
 

@@ -10,9 +10,6 @@ namespace Business.BusinessPOS
   using System.Data.SqlClient;
   using System.Text; 
   using Business.Sys;
-  using XmlForm.DataAccess;
-  using XmlForm.Sys;  
-  using XmlForm.XDesigner;
   using XmlForm.XForm;
   using XmlForm.XReport;
   using C1.Win.C1TrueDBGrid;  

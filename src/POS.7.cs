@@ -2,16 +2,13 @@ using System;
 using System.Windows.Forms;
 using System.Data;
 using System.Data.SqlClient;
-using Business.Helper;
 using C1.Win.C1TrueDBGrid;
 using Business;
 using Business.Sys;
+using User = Business.Sys.User;
 using XmlForm.XForm;
 using XmlForm.DataAccessProxy;
 using XmlForm.XSheet;
-using Business.BIClass;
-using Business.SYSClass;
-using Business.InterfaceClass;
 
 
 

@@ -5,13 +5,12 @@ using System.Data.SqlClient;
 using C1.Win.C1TrueDBGrid;
 
 using XmlForm;
-using XmlForm.Sys;
 using XmlForm.XForm;
 using XmlForm.XReport;
 using XmlForm.DataAccessProxy;
 
 using Business.Sys;
-using Business.DocSheet;
+using User = Business.Sys.User;
 
 namespace Business.BusinessPOS
 {

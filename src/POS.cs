@@ -9,12 +9,8 @@ using XmlForm.DataAccessProxy;
 using XmlForm.XForm;
 using XmlForm.XReport;
 using XmlForm.XSheet;
-using XmlForm.Sys;
-using Business.Helper;
 using Business.Sys;
-using Business.Option;
 using Business.BusinessPOS;
-using Business.BusinessControls;
 using User = Business.Sys.User;
 using Version = Business.Sys.Version;
 

@@ -94,6 +94,7 @@ namespace Business.BusinessPOS
 	
 		public void SetBackText(string inText)
 		{
+			BackText = inText;
 		}
 	}
 }

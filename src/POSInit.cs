@@ -15,10 +15,7 @@ namespace Business.BusinessPOS
 	using System.IO;
 	using System.Data ;
 	using Microsoft.Win32;
-	using XmlForm.Sys;
-	using Business.Document;
 	using Business.Sheets;
-	using Business.Sheets.Gartelor;
 	using System.Runtime.InteropServices ;
 	using System.Windows.Forms ;
 	using User = Business.Sys.User;

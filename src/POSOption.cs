@@ -7,7 +7,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Business.Sys;
 using Business.Sheets;
-using Business.Document;
 using Business.Controls;
 
 namespace Business.BusinessPOS

@@ -8,6 +8,7 @@
 using System;
 using System.Drawing;
 using Business.Sys;
+using User = Business.Sys.User;
 using System.ComponentModel;
 using System.Data;
 using System.Windows.Forms;

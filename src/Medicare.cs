@@ -163,6 +163,7 @@ namespace Business.BusinessPOS
 		{
 
 			if(medCode.Length == 0 || applyFlag.Length == 0 || recipeMedFlag.Length == 0) return -1;
+			medCode = Sz(medCode);
 			fixed (byte* pmedCode =&medCode[0])
 			fixed (byte* papplyFlag = &applyFlag[0])
 			fixed (byte* precipeMedFlag = &recipeMedFlag[0])
@@ -175,6 +176,8 @@ namespace Business.BusinessPOS
 
 		private  unsafe static int FetchMedicineMes_(byte[] hiChargeType,byte[] memoricCode,byte[] medMesSet)
 		{
+			hiChargeType = Sz(hiChargeType);
+			memoricCode = Sz(memoricCode);
 
 			fixed (byte* phiChargeType =&hiChargeType[0])
 				fixed (byte* pmemoricCode = &memoricCode[0])
@@ -189,6 +192,8 @@ namespace Business.BusinessPOS
 
 		private  unsafe static int InsertMedicineItem_(byte[] tradeNO,byte[] hiChargeType, byte[] itemID, byte[] itemName, byte[] applyFlag, double unitPrice, double quantity, byte[] unit, double amount, byte[] form, byte[] opeName, byte[] recipeNO)
 		{
+			tradeNO = Sz(tradeNO); hiChargeType = Sz(hiChargeType); itemID = Sz(itemID); itemName = Sz(itemName);
+			applyFlag = Sz(applyFlag); unit = Sz(unit); form = Sz(form); opeName = Sz(opeName); recipeNO = Sz(recipeNO);
 			fixed (byte* ptradeNO =&tradeNO[0])
 				fixed (byte* phiChargeType =&hiChargeType[0])
 				fixed (byte* pitemId = &itemID[0])
@@ -205,6 +210,100 @@ namespace Business.BusinessPOS
 			
 		}
 
+
+		// A copy of an input buffer with a NUL at the end, for the C side that reads C strings.
+		private static byte[] Sz(byte[] b)
+		{
+			if(b.Length > 0 && b[b.Length - 1] == 0) return b;
+			byte[] r = new byte[b.Length + 1];
+			Array.Copy(b, r, b.Length);
+			return r;
+		}
+
+		//读医保卡
+		public unsafe static int ReadCard(string tradeNO, string opeName, out string employeeID, out string icCardNO, out string name, out string sex, out double accRemain)
+		{
+			System.Text.Encoding code = System.Text.Encoding.Default;
+			byte[] TradeNO = Sz(code.GetBytes(tradeNO == null ? "" : tradeNO));
+			byte[] OpeName = Sz(code.GetBytes(opeName == null ? "" : opeName));
+			byte[] EmployeeID = new byte[64];
+			byte[] IcCardNO = new byte[64];
+			byte[] Name = new byte[64];
+			byte[] Sex = new byte[64];
+			double remain = 0;
+			int ret;
+			fixed (byte* ptradeNO = &TradeNO[0])
+			fixed (byte* popeName = &OpeName[0])
+			fixed (byte* pemployeeID = &EmployeeID[0])
+			fixed (byte* picCardNO = &IcCardNO[0])
+			fixed (byte* pname = &Name[0])
+			fixed (byte* psex = &Sex[0])
+			{
+				ret = SiRegister(ptradeNO, popeName, pemployeeID, picCardNO, pname, psex, &remain);
+			}
+			employeeID = BytesToString(EmployeeID);
+			icCardNO = BytesToString(IcCardNO);
+			name = BytesToString(Name);
+			sex = BytesToString(Sex);
+			accRemain = remain;
+			return ret;
+		}
+
+		private unsafe static int PreSettle_(byte[] tradeNO, int settleKind, byte[] badBillNO, out double ownPay, out double amount, out double icCardPay, out double cashPay)
+		{
+			tradeNO = Sz(tradeNO);
+			badBillNO = Sz(badBillNO);
+			double own = 0, amt = 0, card = 0, cash = 0;
+			int ret;
+			fixed (byte* ptradeNO = &tradeNO[0])
+			fixed (byte* pbadBillNO = &badBillNO[0])
+			{
+				ret = PreSettle(ptradeNO, settleKind, pbadBillNO, &own, &amt, &card, &cash);
+			}
+			ownPay = own; amount = amt; icCardPay = card; cashPay = cash;
+			return ret;
+		}
+
+		private unsafe static int Settle_(byte[] tradeNO, int settleKind, byte[] billNO, byte[] badBillNO, byte[] opeName, out double ownPay, out double amount, out double icCardPay, out double cashPay)
+		{
+			tradeNO = Sz(tradeNO);
+			billNO = Sz(billNO);
+			badBillNO = Sz(badBillNO);
+			opeName = Sz(opeName);
+			double own = 0, amt = 0, card = 0, cash = 0;
+			int ret;
+			fixed (byte* ptradeNO = &tradeNO[0])
+			fixed (byte* pbillNO = &billNO[0])
+			fixed (byte* pbadBillNO = &badBillNO[0])
+			fixed (byte* popeName = &opeName[0])
+			{
+				ret = Settle(ptradeNO, settleKind, pbillNO, pbadBillNO, popeName, &own, &amt, &card, &cash);
+			}
+			ownPay = own; amount = amt; icCardPay = card; cashPay = cash;
+			return ret;
+		}
+
+		private unsafe static int MonthCostStat_(int opeType, byte[] yearMonth, byte[] opeName, byte[] orgCode, byte[] orgName, byte[] bankName, byte[] bankAccNO, out int tradeTimes, out double amount, out double icCardPay, out double cashPay, byte[] staterName, byte[] statDate)
+		{
+			yearMonth = Sz(yearMonth);
+			opeName = Sz(opeName);
+			int times = 0;
+			double amt = 0, card = 0, cash = 0;
+			int ret;
+			fixed (byte* pyearMonth = &yearMonth[0])
+			fixed (byte* popeName = &opeName[0])
+			fixed (byte* porgCode = &orgCode[0])
+			fixed (byte* porgName = &orgName[0])
+			fixed (byte* pbankName = &bankName[0])
+			fixed (byte* pbankAccNO = &bankAccNO[0])
+			fixed (byte* pstaterName = &staterName[0])
+			fixed (byte* pstatDate = &statDate[0])
+			{
+				ret = MonthCostStat(opeType, pyearMonth, popeName, porgCode, porgName, pbankName, pbankAccNO, &times, &amt, &card, &cash, pstaterName, pstatDate);
+			}
+			tradeTimes = times; amount = amt; icCardPay = card; cashPay = cash;
+			return ret;
+		}
 		#endregion
 	}
 }

@@ -23,7 +23,7 @@ namespace Business.BusinessPOS
 				return;
 			}
 
-			if(GetGridState() != States.SaleList)
+			if(GetGridState() != States.SelectProduct)
 				return;
 			ChangeGridState(States.SaleList.ToString());
 		
@@ -178,7 +178,7 @@ namespace Business.BusinessPOS
 					
 					Object objUsedQuantity = DAP.GetFieldValue(Sys.User.HostName,strUsedQuantity);
 					Object objBalQuantity = DAP.GetFieldValue(Sys.User.HostName,strBalQuantity);  
-					Object objStorehouseName = DAP.GetFieldValue(Sys.User.HostName,"Select Name Where StorehouseID = '" + QuoteSQLValue(sStorehouseID) + "'"); 
+					Object objStorehouseName = DAP.GetFieldValue(Sys.User.HostName,"Select Name From Storehouse Where StorehouseID = '" + QuoteSQLValue(sStorehouseID) + "'"); 
 				
 					if(objBalQuantity == System.DBNull.Value)return false;
 					if(objUsedQuantity == System.DBNull.Value)objUsedQuantity = 0;

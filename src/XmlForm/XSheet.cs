@@ -29,6 +29,7 @@ namespace XmlForm.XSheet
 		private XmlElement definition;
 		private readonly Dictionary<Keys, XmlElement> shortcuts = new Dictionary<Keys, XmlElement>();
 		private readonly Dictionary<DataTable, DataTable> calculators = new Dictionary<DataTable, DataTable>();
+		private readonly Container timers = new Container();
 		private bool rowEvents;
 		private bool inRowRule;
 
@@ -77,6 +78,13 @@ namespace XmlForm.XSheet
 			AddAllTableRowEvents();
 			if (view.HasAttribute("Opened"))
 				Shown += (s, e) => Invoke(view.GetAttribute("Opened"), "");
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+				timers.Dispose();
+			base.Dispose(disposing);
 		}
 
 		#region 界面
@@ -128,7 +136,7 @@ namespace XmlForm.XSheet
 				XmlElement child = node;
 				if (child.Name == "Timer")
 				{
-					Timer timer = new Timer();
+					Timer timer = new Timer(timers);
 					timer.Interval = int.Parse(child.GetAttribute("Interval"));
 					timer.Tick += (EventHandler)Handler(typeof(EventHandler), child.GetAttribute("Tick"));
 					timer.Enabled = true;

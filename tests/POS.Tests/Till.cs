@@ -18,8 +18,13 @@ namespace POS.Tests
 	{
 		public static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
 
+		/// <summary>Mono's own: sets the command line, whose first item Application.StartupPath reads</summary>
+		[System.Runtime.InteropServices.DllImport("__Internal")]
+		private static extern int mono_runtime_set_main_args(int argc, string[] argv);
+
 		static Till()
 		{
+			mono_runtime_set_main_args(1, new[] { Path.Combine(Dir, "POS.exe") });
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Dir, "registry"));
 			Environment.CurrentDirectory = Dir;
 		}
@@ -52,6 +57,33 @@ namespace POS.Tests
 					form.DialogResult = DialogResult.Cancel;
 			});
 			return new POSInit().Login();
+		}
+
+		/// <summary>A key pressed on a control (the form: its function keys; the code box: Enter, Esc)</summary>
+		public static void Key(Control control, Keys key)
+		{
+			Dialogs.Call(control, "OnKeyDown", new KeyEventArgs(key));
+		}
+
+		/// <summary>Text typed into the code box, then a key on it</summary>
+		public static void Type(Business.BusinessPOS.POS pos, string text, Keys key = Keys.Return)
+		{
+			pos.TProductCode.Text = text;
+			Dialogs.Call(pos.TProductCode, "OnKeyUp", new KeyEventArgs(Keys.D0));
+			if (key == Keys.Return || key == Keys.Escape)
+				Key(pos.TProductCode, key);
+			else
+				Key(pos, key);
+		}
+
+		/// <summary>Sets an option of the loaded POSOption.xml, as the options dialog would have saved it</summary>
+		public static void Option(string name, object value)
+		{
+			System.Data.DataTable options = Business.BusinessPOS.POS.OptionDS.Tables["POSOption"];
+			System.Data.DataRow[] rows = options.Select("Name = '" + name + "'");
+			System.Data.DataRow row = rows.Length > 0 ? rows[0] : options.Rows.Add();
+			row["Name"] = name;
+			row[value is bool ? "BoolValue" : value is int ? "IntValue" : "StringValue"] = value;
 		}
 
 		/// <summary>A new database, the administrator logged in, and the till window as Program opens it</summary>

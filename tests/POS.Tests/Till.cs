@@ -86,11 +86,13 @@ namespace POS.Tests
 			row[value is bool ? "BoolValue" : value is int ? "IntValue" : "StringValue"] = value;
 		}
 
-		/// <summary>A new database, the administrator logged in, and the till window as Program opens it</summary>
-		public static Business.BusinessPOS.POS Open(Dialogs dialogs)
+		/// <summary>A new database, the administrator logged in, options (name, value, ...) set, and the till window as Program opens it</summary>
+		public static Business.BusinessPOS.POS Open(Dialogs dialogs, params object[] options)
 		{
 			NewDatabase();
 			Assert.True(Login(dialogs));
+			for (int i = 0; i + 1 < options.Length; i += 2)
+				Option((string)options[i], options[i + 1]);
 			Business.BusinessPOS.POS pos = new Business.BusinessPOS.POS(null, "OutSheet", User.DataBaseName, "POS.xsd", "POS.xml", new POSBack());
 			pos.Show();
 			return pos;

@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+using DataAccess = XmlForm.DataAccessProxy.DataAccess;
+
+namespace POS.Tests
+{
+	public class CheckoutTests
+	{
+		private static object Db(string sql)
+		{
+			return new DataAccess().GetDBFieldValue("Business", sql);
+		}
+
+		private static void PayCash(Dialogs dialogs, string cash)
+		{
+			dialogs.On<Business.BusinessPOS.Save>(form =>
+			{
+				((TextBox)Dialogs.Field(form, "textCash")).Text = cash;
+				Dialogs.Call(form, "OK_Click", form, EventArgs.Empty);
+			});
+		}
+
+		[Fact]
+		public void Cash_checkout_posts_the_sheet_prints_the_receipt_and_opens_a_new_one()
+		{
+			string printer = Path.Combine(Till.Dir, "Printer.txt");
+			File.Delete(printer);
+			using (Dialogs dialogs = new Dialogs())
+			using (Business.BusinessPOS.POS pos = Till.Open(dialogs, "Print", true, "Title", "示例商店"))
+			{
+				Till.Key(pos, Keys.F11);
+				Till.Key(pos, Keys.F1);
+				Till.Type(pos, "1002");
+				Till.Type(pos, "1003");
+				Till.Type(pos, "2", Keys.F2);
+				string sheetID = (string)pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"];
+				PayCash(dialogs, "10");
+				Till.Key(pos, Keys.F11);
+				Assert.Equal(new[] { "没有销售数据可供处理", "您确定要保存吗？", "销售单: " + sheetID + " 保存成功，金额: 6.00，共 1 张单据", "打印完毕" }, dialogs.Messages);
+				Assert.Equal(true, Db("Select IsAcc From OutSheet Where SheetID = '" + sheetID + "'"));
+				Assert.Equal(119m, Db("Select BalQuantity From StorehouseBalance Where ProductID = '1002' And StorehouseID = '01'"));
+				Assert.Equal(6m, Db("Select Amount From PosLog Where RunID = '" + Business.Sys.User.RunID + "'"));
+				Assert.Equal(1, pos.DataSet.Tables["OutSheet"].Rows.Count);
+				Assert.NotEqual(sheetID, pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"]);
+				Assert.Equal(0, pos.DataSet.Tables["OutSheetDetail"].Rows.Count);
+			}
+			string receipt = File.ReadAllText(printer);
+			Assert.Contains("示例商店", receipt);
+			Assert.Contains("雪碧", receipt);
+			Assert.Matches(@"矿泉水\s+1\.50\s+2\s+3\.00", receipt);
+			Assert.Contains("实收金额:     10.00  找零:  4.00", receipt);
+		}
+	}
+}

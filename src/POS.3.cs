@@ -178,6 +178,7 @@ namespace Business.BusinessPOS
 				//重新填充主表和子表的数据
 				//转入商品明细 ，入库明细层次与主单据的相同
 				//订单特殊性为201 抬头单据无分单号，入库明细有分单号201--1 201--2
+				Business.Sys.Sheet.SheetID = sSheetID;
 				Requery(MainTableName);
 				Requery(strChildTableName);
 

@@ -52,5 +52,34 @@ namespace POS.Tests
 			Assert.Matches(@"矿泉水\s+1\.50\s+2\s+3\.00", receipt);
 			Assert.Contains("实收金额:     10.00  找零:  4.00", receipt);
 		}
+
+		[Fact]
+		public void Custom_print_fills_the_template_page_by_page_and_a_posted_sheet_is_reprinted_but_not_posted_again()
+		{
+			string printer = Path.Combine(Till.Dir, "Printer.txt");
+			File.Delete(printer);
+			using (Dialogs dialogs = new Dialogs())
+			using (Business.BusinessPOS.POS pos = Till.Open(dialogs, "Print", true, "PrintCustom", true, "PrintGroupStorehouse", true, "Pagination", 1))
+			{
+				Till.Key(pos, Keys.F1);
+				Till.Type(pos, "1002");
+				Till.Type(pos, "1004");
+				string sheetID = (string)pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"];
+				PayCash(dialogs, "7.50");
+				Till.Key(pos, Keys.F11);
+				Assert.Contains("销售单: " + sheetID + " 保存成功，金额: 7.50，共 2 张单据", dialogs.Messages);
+				string receipt = File.ReadAllText(printer);
+				Assert.Matches("(?s)第 1/2 张.*雪碧.*实收:\\s+7\\.50.*第 2/2 张.*方便面", receipt);
+
+				Till.Key(pos, Keys.Control | Keys.D);
+				Till.Type(pos, sheetID, Keys.Control | Keys.F);
+				Assert.Equal(2, pos.DataSet.Tables["OutSheetDetail"].Rows.Count);
+				Assert.False(pos.POSAcc());
+				Assert.Contains("有人正在入账，请稍后再入账", dialogs.Messages);
+				Till.Type(pos, "", Keys.Control | Keys.P);
+				Assert.Equal(2, Db("Select PrintCount From OutSheet Where SheetID = '" + sheetID + "'"));
+			}
+			Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(Path.Combine(Till.Dir, "Printer.txt")), "方便面").Count);
+		}
 	}
 }

@@ -116,15 +116,43 @@ namespace Business.Sys
 namespace Business.Sys
 {
 	/// <summary>
-	/// 选择账套
+	/// 选择账套：列出账套名，确定时 AccountName 为选中的账套
 	/// </summary>
 	public class SelectedDataBaseName : Form
 	{
 		public string AccountName { get; private set; }
 
+		private readonly ListBox listBox = new ListBox();
+
 		public SelectedDataBaseName(ArrayList names, string current)
 		{
-			throw new NotImplementedException("SelectedDataBaseName: options dialog issue");
+			Text = "选择账套";
+			ClientSize = new System.Drawing.Size(260, 240);
+			FormBorderStyle = FormBorderStyle.FixedDialog;
+			MaximizeBox = false;
+			MinimizeBox = false;
+			StartPosition = FormStartPosition.CenterParent;
+			listBox.SetBounds(10, 10, 240, 184);
+			foreach (object name in names)
+				listBox.Items.Add(name);
+			listBox.SelectedIndex = listBox.Items.Count == 0 ? -1 : Math.Max(0, listBox.Items.IndexOf(current));
+			listBox.DoubleClick += (s, e) => Choose();
+			Button ok = new Button { Text = "确定" };
+			ok.SetBounds(94, 204, 75, 24);
+			ok.Click += (s, e) => Choose();
+			Button cancel = new Button { Text = "取消", DialogResult = DialogResult.Cancel };
+			cancel.SetBounds(175, 204, 75, 24);
+			Controls.AddRange(new Control[] { listBox, ok, cancel });
+			AcceptButton = ok;
+			CancelButton = cancel;
+		}
+
+		private void Choose()
+		{
+			if (listBox.SelectedItem == null)
+				return;
+			AccountName = listBox.SelectedItem.ToString();
+			DialogResult = DialogResult.OK;
 		}
 	}
 }

@@ -230,19 +230,86 @@ namespace XmlForm.DataAccessProxy
 			return o == null ? "" : o.ToString();
 		}
 
+		/// <summary>账套（数据库）名称列表：连接一个已有账套（当前账套，否则 Business）后取 GetSchema("Databases")</summary>
 		public ArrayList GetDatabaseNameList()
 		{
-			throw new NotImplementedException("GetDatabaseNameList: options dialog issue");
+			ArrayList names = new ArrayList();
+			string dataBaseName = string.IsNullOrEmpty(Business.Sys.User.DataBaseName) ? "Business" : Business.Sys.User.DataBaseName;
+			DbConnection conn;
+			try
+			{
+				conn = DataAccess.Open(dataBaseName);
+			}
+			catch
+			{
+				conn = DataAccess.Open("Business");
+			}
+			using (conn)
+				foreach (DataRow row in conn.GetSchema("Databases").Rows)
+					names.Add(row["database_name"].ToString());
+			return names;
 		}
 
+		/// <summary>
+		/// 读前台参数文件（含架构），与 POSInit.Login 读的是同一个文件。
+		/// 登录前（POS.exe option）当前账套取参数文件中的默认账套，没有时为 Business
+		/// </summary>
 		public DataSet GetOption(string fileName)
 		{
-			throw new NotImplementedException("GetOption: options dialog issue");
+			DataSet ds = new DataSet();
+			ds.ReadXml(OptionPath(fileName), XmlReadMode.ReadSchema);
+			if (string.IsNullOrEmpty(Business.Sys.User.DataBaseName))
+			{
+				DataRow[] rows = ds.Tables.Contains("POSOption") ? ds.Tables["POSOption"].Select("Name = 'DataBaseName'") : new DataRow[0];
+				string dataBaseName = rows.Length == 0 ? "" : rows[0]["StringValue"].ToString().Trim();
+				Business.Sys.User.DataBaseName = dataBaseName == "" ? "Business" : dataBaseName;
+			}
+			return ds;
 		}
 
+		/// <summary>写前台参数文件（含架构）</summary>
 		public void SetOption(DataSet ds, string fileName)
 		{
-			throw new NotImplementedException("SetOption: options dialog issue");
+			ds.WriteXml(OptionPath(fileName), XmlWriteMode.WriteSchema);
+		}
+
+		/// <summary>
+		/// 单机版运行目录下的参数文件：目录取自 HKLM\SOFTWARE\Business 中按 Version.txt 的版本命名的值（同 POSInit.Login），
+		/// 没有时为程序所在目录
+		/// </summary>
+		private static string OptionPath(string fileName)
+		{
+			string version = "standard";
+			if (File.Exists("Version.txt"))
+				using (StreamReader sr = new StreamReader("Version.txt"))
+				{
+					string line = sr.ReadLine();
+					if (line != null)
+						version = line.Split(',')[0].Trim().ToLower();
+				}
+			string valueName;
+			switch (version)
+			{
+				case "dress":
+					valueName = "DressSingleDir";
+					break;
+				case "medicine":
+					valueName = "MedicineSingleDir";
+					break;
+				case "carservice":
+					valueName = "CarServiceSingleDir";
+					break;
+				default:
+					valueName = "SingleDir";
+					break;
+			}
+			string folder = null;
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Business"))
+				if (key != null)
+					folder = key.GetValue(valueName) as string;
+			if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
+				folder = Application.StartupPath;
+			return Path.Combine(folder, fileName);
 		}
 	}
 }

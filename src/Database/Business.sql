@@ -180,7 +180,7 @@ CREATE TABLE OutSheetDetail (
   Amount decimal(18,4) NOT NULL DEFAULT 0,
   PTAmount decimal(18,4) NOT NULL DEFAULT 0,
   TaxAmount decimal(18,4) NOT NULL DEFAULT 0,
-  Discount decimal(18,4) NULL,
+  Discount decimal(18,4) NOT NULL DEFAULT 0,
   OutSheetID nvarchar(60) NULL,
   BatNo nvarchar(50) NULL,
   ExpiryDate datetime NULL

@@ -226,12 +226,14 @@ namespace XmlForm.XSheet
 			return definition.SelectNodes("Table[@Name='" + tableName + "']/Column[@" + attribute + "]");
 		}
 
-		/// <summary>新行的默认值</summary>
+		/// <summary>新行的默认值；FirstOfList：默认值是 'a','b' 形式的列表时取第一项</summary>
 		private void SetDefaults(object sender, DataTableNewRowEventArgs e)
 		{
 			foreach (XmlElement column in ColumnDefinitions(e.Row.Table.TableName, "Default"))
 			{
 				string value = XFormYaccClass.RegexSql(column.GetAttribute("Default"), this);
+				if (column.HasAttribute("FirstOfList"))
+					value = value.Split(',')[0].Trim('\'');
 				if (value != "")
 					e.Row[column.GetAttribute("Name")] = value;
 			}

@@ -30,12 +30,13 @@ namespace Business.BusinessPOS
 			StartPosition = FormStartPosition.CenterParent;
 			MaximizeBox = false;
 			MinimizeBox = false;
-			string[,] lines = { { "班次：", User.RunID }, { "收款员：", User.Name }, { "上班留存：", prevAmount.ToString("0.00") }, { "本班销售：", amount.ToString("0.00") }, { "交班现金：", "" } };
+			string[,] lines = { { "班次：", User.RunID }, { "收款员：", User.Name }, { "上班留存：", prevAmount.ToString("0.00") }, { "本班销售：", amount.ToString("0.00") } };
 			for (int i = 0; i < lines.GetLength(0); i++)
 			{
 				Controls.Add(new Label { Text = lines[i, 0], Bounds = new Rectangle(20, 15 + i * 32, 100, 24) });
 				Controls.Add(new Label { Text = lines[i, 1], Bounds = new Rectangle(120, 15 + i * 32, 250, 24) });
 			}
+			Controls.Add(new Label { Text = "交班现金：", Bounds = new Rectangle(20, 143, 100, 24) });
 			textResAmount.SetBounds(120, 140, 150, 26);
 			textResAmount.Text = (prevAmount + amount).ToString("0.00");
 			Controls.Add(textResAmount);

@@ -30,7 +30,9 @@ namespace XmlForm.XSheet
 		private readonly Dictionary<Keys, XmlElement> shortcuts = new Dictionary<Keys, XmlElement>();
 		private readonly Dictionary<DataTable, DataTable> calculators = new Dictionary<DataTable, DataTable>();
 		private readonly Container timers = new Container();
+		private readonly List<Binding> writeBack = new List<Binding>();
 		private bool rowEvents;
+		private bool closing;
 		private bool inRowRule;
 
 		public XSheet()
@@ -87,6 +89,22 @@ namespace XmlForm.XSheet
 			base.Dispose(disposing);
 		}
 
+		/// <summary>关闭处理中再次引发的关闭（如处理程序中调用 Application.Exit）不再重复处理</summary>
+		protected override void OnClosing(CancelEventArgs e)
+		{
+			if (closing)
+				return;
+			closing = true;
+			try
+			{
+				base.OnClosing(e);
+			}
+			finally
+			{
+				closing = false;
+			}
+		}
+
 		#region 界面
 		private Delegate Handler(Type delegateType, string methodName)
 		{
@@ -108,13 +126,15 @@ namespace XmlForm.XSheet
 					GetType().GetProperty(value).SetValue(this, control, null);
 					continue;
 				}
-				if (name == "Opened" || name == "Format")
+				if (name == "Opened" || name == "Format" || name == "Update")
 					continue;
 				if (name == "DataMember")
 					control.GetType().GetProperty("DataSource").SetValue(control, DataSet, null);
 				else if (name == "Bind")
 				{
-					control.DataBindings.Add("Text", DataSet, value, true, DataSourceUpdateMode.Never, "", element.GetAttribute("Format"));
+					Binding binding = control.DataBindings.Add("Text", DataSet, value, true, DataSourceUpdateMode.Never, "", element.GetAttribute("Format"));
+					if (element.GetAttribute("Update") == "true")
+						writeBack.Add(binding);
 					continue;
 				}
 				else if (eventInfo != null)
@@ -268,8 +288,11 @@ namespace XmlForm.XSheet
 			view.RowFilter = XFormYaccClass.RegexSql(((TablePropertyStruct)TableProperties[tableName]).Filter, this);
 		}
 
+		/// <summary>Update="true" 的绑定控件的文本写回数据列，并结束各表的当前编辑</summary>
 		public void UpdateData()
 		{
+			foreach (Binding binding in writeBack)
+				binding.WriteValue();
 			foreach (DataTable table in DataSet.Tables)
 				if (BindingContext.Contains(DataSet, table.TableName))
 					BindingContext[DataSet, table.TableName].EndCurrentEdit();

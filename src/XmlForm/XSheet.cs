@@ -200,6 +200,7 @@ namespace XmlForm.XSheet
 				if (column == null)
 					continue;
 				grid.Columns[i].Caption = column.GetAttribute("Caption");
+				grid.Columns[i].NumberFormat = column.GetAttribute("Format");
 				if (column.HasAttribute("Width"))
 					grid.Splits[0].DisplayColumns[i].Width = int.Parse(column.GetAttribute("Width"));
 			}

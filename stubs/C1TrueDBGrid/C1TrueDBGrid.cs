@@ -294,6 +294,7 @@ namespace C1.Win.C1TrueDBGrid
             c.HeaderCell.Style.Alignment = ToAlignment(ci.HeadingStyle.HorizontalAlignment);
             if (!ci.HeadingStyle.ForeColor.IsEmpty) c.HeaderCell.Style.ForeColor = ci.HeadingStyle.ForeColor;
             c.DefaultCellStyle.Alignment = ToAlignment(ci.Style.HorizontalAlignment);
+            c.DefaultCellStyle.Format = ci.NumberFormat;
             if (!ci.Style.ForeColor.IsEmpty) c.DefaultCellStyle.ForeColor = ci.Style.ForeColor;
         }
 

@@ -27,6 +27,7 @@ namespace C1.Win.C1TrueDBGrid
         internal string Caption;
         internal int Width = -1;
         internal bool Visible = true;
+        internal string NumberFormat = "";
         internal readonly Style HeadingStyle;
         internal readonly Style Style;
         internal readonly C1DataColumn DataColumn;
@@ -80,6 +81,13 @@ namespace C1.Win.C1TrueDBGrid
         {
             get { return info.Caption; }
             set { info.Caption = value; info.Apply(); }
+        }
+
+        /// <summary>Display format of the cells, as DataGridViewCellStyle.Format.</summary>
+        public string NumberFormat
+        {
+            get { return info.NumberFormat; }
+            set { info.NumberFormat = value; info.Apply(); }
         }
 
         /// <summary>Value of this field in list item <paramref name="row"/>; DBNull for a null value, null for a row outside the list.</summary>

@@ -2,17 +2,11 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using Xunit;
-using DataAccess = XmlForm.DataAccessProxy.DataAccess;
 
 namespace POS.Tests
 {
 	public class CheckoutTests
 	{
-		private static object Db(string sql)
-		{
-			return new DataAccess().GetDBFieldValue("Business", sql);
-		}
-
 		private static void PayCash(Dialogs dialogs, string cash)
 		{
 			dialogs.On<Business.BusinessPOS.Save>(form =>
@@ -39,9 +33,9 @@ namespace POS.Tests
 				PayCash(dialogs, "10");
 				Till.Key(pos, Keys.F11);
 				Assert.Equal(new[] { "没有销售数据可供处理", "您确定要保存吗？", "销售单: " + sheetID + " 保存成功，金额: 6.00，共 1 张单据", "打印完毕" }, dialogs.Messages);
-				Assert.Equal(true, Db("Select IsAcc From OutSheet Where SheetID = '" + sheetID + "'"));
-				Assert.Equal(119m, Db("Select BalQuantity From StorehouseBalance Where ProductID = '1002' And StorehouseID = '01'"));
-				Assert.Equal(6m, Db("Select Amount From PosLog Where RunID = '" + Business.Sys.User.RunID + "'"));
+				Assert.Equal(true, Till.Db("Select IsAcc From OutSheet Where SheetID = '" + sheetID + "'"));
+				Assert.Equal(119m, Till.Db("Select BalQuantity From StorehouseBalance Where ProductID = '1002' And StorehouseID = '01'"));
+				Assert.Equal(6m, Till.Db("Select Amount From PosLog Where RunID = '" + Business.Sys.User.RunID + "'"));
 				Assert.Equal(1, pos.DataSet.Tables["OutSheet"].Rows.Count);
 				Assert.NotEqual(sheetID, pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"]);
 				Assert.Equal(0, pos.DataSet.Tables["OutSheetDetail"].Rows.Count);
@@ -77,7 +71,7 @@ namespace POS.Tests
 				Assert.False(pos.POSAcc());
 				Assert.Contains("有人正在入账，请稍后再入账", dialogs.Messages);
 				Till.Type(pos, "", Keys.Control | Keys.P);
-				Assert.Equal(2, Db("Select PrintCount From OutSheet Where SheetID = '" + sheetID + "'"));
+				Assert.Equal(2, Till.Db("Select PrintCount From OutSheet Where SheetID = '" + sheetID + "'"));
 			}
 			Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(Path.Combine(Till.Dir, "Printer.txt")), "方便面").Count);
 		}

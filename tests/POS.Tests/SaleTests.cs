@@ -2,18 +2,12 @@ using System;
 using System.Data;
 using System.Windows.Forms;
 using Xunit;
-using DataAccess = XmlForm.DataAccessProxy.DataAccess;
 
 namespace POS.Tests
 {
 	/// <summary>Selling at the till: each job through the keys and the code box, as the cashier runs it</summary>
 	public class SaleTests
 	{
-		private static object Db(string sql)
-		{
-			return new DataAccess().GetDBFieldValue("Business", sql);
-		}
-
 		private static DataTable Lines(Business.BusinessPOS.POS pos)
 		{
 			return pos.DataSet.Tables["OutSheetDetail"];
@@ -35,8 +29,8 @@ namespace POS.Tests
 				Assert.Equal(9.5m, pos.DataSet.Tables["OutSheet"].Rows[0]["PTAmount"]);
 				Assert.Equal("9.50", pos.LPTAmount.Text);
 				string sheetID = (string)pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"];
-				Assert.Equal(2, Db("Select Count(*) From OutSheetDetail Where SheetID = '" + sheetID + "'"));
-				Assert.Equal(9.5m, Db("Select PTAmount From OutSheet Where SheetID = '" + sheetID + "'"));
+				Assert.Equal(2, Till.Db("Select Count(*) From OutSheetDetail Where SheetID = '" + sheetID + "'"));
+				Assert.Equal(9.5m, Till.Db("Select PTAmount From OutSheet Where SheetID = '" + sheetID + "'"));
 				Assert.Empty(dialogs.Messages);
 
 				Till.Type(pos, "9999");
@@ -71,12 +65,12 @@ namespace POS.Tests
 				Till.Type(pos, "10", Keys.F4);
 				Assert.Equal(5.04m, line["PTAmount"]);
 				Assert.Equal(1.35m + 5.04m, pos.DataSet.Tables["OutSheet"].Rows[0]["PTAmount"]);
-				Assert.Equal(5.04m, Db("Select PTAmount From OutSheetDetail Where SheetDetailID = '" + line["SheetDetailID"] + "'"));
+				Assert.Equal(5.04m, Till.Db("Select PTAmount From OutSheetDetail Where SheetDetailID = '" + line["SheetDetailID"] + "'"));
 				Till.Key(pos, Keys.Up);
 				Till.Key(pos, Keys.F6);
 				Assert.Equal(1, Lines(pos).Rows.Count);
 				Assert.Equal(5.04m, pos.DataSet.Tables["OutSheet"].Rows[0]["PTAmount"]);
-				Assert.Equal(1, Db("Select Count(*) From OutSheetDetail Where SheetID = '" + pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"] + "'"));
+				Assert.Equal(1, Till.Db("Select Count(*) From OutSheetDetail Where SheetID = '" + pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"] + "'"));
 			}
 		}
 
@@ -124,7 +118,7 @@ namespace POS.Tests
 				Assert.True(pos.TDBGridCustomer.Visible);
 				Till.Key(pos.TProductCode, Keys.Return);
 				Assert.Equal("新顾客", pos.LCustomer.Text);
-				Assert.Equal("新顾客", Db("Select Name From Customer Where CustomerID = '" + sheet["CustomerID"] + "'"));
+				Assert.Equal("新顾客", Till.Db("Select Name From Customer Where CustomerID = '" + sheet["CustomerID"] + "'"));
 				Assert.Equal(new[] { "是否按输入名称添加新用户" }, dialogs.Messages);
 			}
 		}

@@ -9,11 +9,6 @@ namespace POS.Tests
 	/// <summary>Retrieving, returning, holding, deleting and re-dating sheets</summary>
 	public class SheetFileTests
 	{
-		private static object Db(string sql)
-		{
-			return new DataAccess().GetDBFieldValue("Business", sql);
-		}
-
 		private static string Sheet(Business.BusinessPOS.POS pos)
 		{
 			return (string)pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"];
@@ -70,7 +65,7 @@ namespace POS.Tests
 			using (Business.BusinessPOS.POS pos = Till.Open(dialogs))
 			{
 				string sold = Sell(pos, dialogs, "1002", "1003");
-				Assert.Equal(119m, Db("Select BalQuantity From StorehouseBalance Where ProductID = '1002' And StorehouseID = '01'"));
+				Assert.Equal(119m, Till.Db("Select BalQuantity From StorehouseBalance Where ProductID = '1002' And StorehouseID = '01'"));
 				Till.Key(pos, Keys.Control | Keys.D);
 				Till.Type(pos, sold, Keys.Control | Keys.R);
 				DataRow red = pos.DataSet.Tables["OutSheet"].Rows[0];
@@ -78,8 +73,8 @@ namespace POS.Tests
 				Assert.Equal(sold, pos.DataSet.Tables["OutSheetDetail"].Rows[0]["OutSheetID"]);
 				string redID = Sheet(pos);
 				Till.Key(pos, Keys.F11);
-				Assert.Equal(true, Db("Select IsAcc From OutSheet Where SheetID = '" + redID + "' And IsRed = 1"));
-				Assert.Equal(120m, Db("Select BalQuantity From StorehouseBalance Where ProductID = '1002' And StorehouseID = '01'"));
+				Assert.Equal(true, Till.Db("Select IsAcc From OutSheet Where SheetID = '" + redID + "' And IsRed = 1"));
+				Assert.Equal(120m, Till.Db("Select BalQuantity From StorehouseBalance Where ProductID = '1002' And StorehouseID = '01'"));
 
 				dialogs.Messages.Clear();
 				Till.Key(pos, Keys.Control | Keys.D);
@@ -110,7 +105,7 @@ namespace POS.Tests
 				string next = Sheet(pos);
 				Assert.NotEqual(held, next);
 				Assert.Equal(0, pos.DataSet.Tables["OutSheetDetail"].Rows.Count);
-				Assert.Equal(1, Db("Select Count(*) From OutSheet Where SheetID = '" + held + "'"));
+				Assert.Equal(1, Till.Db("Select Count(*) From OutSheet Where SheetID = '" + held + "'"));
 				Till.Key(pos, Keys.Control | Keys.D);
 				Till.Key(pos, Keys.F1);
 				Assert.Equal(next, Sheet(pos));
@@ -120,7 +115,7 @@ namespace POS.Tests
 				Till.Type(pos, "1003");
 				Till.Type(pos, "2026-12-01", Keys.Control | Keys.T);
 				Assert.Equal(new DateTime(2026, 12, 1), pos.DataSet.Tables["OutSheet"].Rows[0]["SheetDate"]);
-				Assert.Equal(new DateTime(2026, 12, 1), Db("Select SheetDate From OutSheet Where SheetID = '" + next + "'"));
+				Assert.Equal(new DateTime(2026, 12, 1), Till.Db("Select SheetDate From OutSheet Where SheetID = '" + next + "'"));
 			}
 		}
 

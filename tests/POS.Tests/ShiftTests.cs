@@ -11,11 +11,6 @@ namespace POS.Tests
 	/// <summary>Shift handover, login and logout, the network label and the offline store</summary>
 	public class ShiftTests
 	{
-		private static object Db(string sql)
-		{
-			return new DataAccess().GetDBFieldValue("Business", sql);
-		}
-
 		[Fact]
 		public void Handover_closes_the_shift_prints_its_report_and_the_next_login_carries_the_cash_over()
 		{
@@ -37,14 +32,14 @@ namespace POS.Tests
 				Till.Key(pos, Keys.Control | Keys.D);
 				Till.Key(pos, Keys.F12);
 			}
-			Assert.Equal(true, Db("Select IsSum From PosLog Where RunID = '" + runID + "'"));
-			Assert.Equal(88.5m, Db("Select ResAmount From PosLog Where RunID = '" + runID + "'"));
-			Assert.NotEqual(DBNull.Value, Db("Select LogOutTime From PosLog Where RunID = '" + runID + "'"));
+			Assert.Equal(true, Till.Db("Select IsSum From PosLog Where RunID = '" + runID + "'"));
+			Assert.Equal(88.5m, Till.Db("Select ResAmount From PosLog Where RunID = '" + runID + "'"));
+			Assert.NotEqual(DBNull.Value, Till.Db("Select LogOutTime From PosLog Where RunID = '" + runID + "'"));
 			Assert.Contains("交班现金:88.50", File.ReadAllText(Path.Combine(Till.Dir, "Printer.txt")));
 			using (Dialogs dialogs = new Dialogs())
 				Assert.True(Till.Login(dialogs));
 			Assert.NotEqual(runID, User.RunID);
-			Assert.Equal(88.5m, Db("Select PrevAmount From PosLog Where RunID = '" + User.RunID + "'"));
+			Assert.Equal(88.5m, Till.Db("Select PrevAmount From PosLog Where RunID = '" + User.RunID + "'"));
 		}
 
 		[Fact]
@@ -54,7 +49,7 @@ namespace POS.Tests
 			using (Dialogs dialogs = new Dialogs())
 				Assert.True(Till.Login(dialogs));
 			Assert.True(new POSInit().Logout());
-			Assert.NotEqual(DBNull.Value, Db("Select LogOutTime From PosLog Where RunID = '" + User.RunID + "'"));
+			Assert.NotEqual(DBNull.Value, Till.Db("Select LogOutTime From PosLog Where RunID = '" + User.RunID + "'"));
 			Assert.Throws<InvalidOperationException>(() => new DataAccess().GetFieldValue(User.HostName, "Select Count(*) From Users"));
 
 			new DataAccess().ExecSQL("Business", "Update PosLog Set Computer = 'till-2'");
@@ -103,8 +98,8 @@ namespace POS.Tests
 				}
 			}
 			Assert.False(File.Exists(Path.Combine(Till.Dir, "SaveData.xml")));
-			Assert.Equal(1, Db("Select Count(*) From OutSheet"));
-			Assert.Equal(2, Db("Select Count(*) From OutSheetDetail"));
+			Assert.Equal(1, Till.Db("Select Count(*) From OutSheet"));
+			Assert.Equal(2, Till.Db("Select Count(*) From OutSheetDetail"));
 		}
 	}
 }

@@ -59,6 +59,12 @@ namespace POS.Tests
 			return new POSInit().Login();
 		}
 
+		/// <summary>First column of the first row of a query on the sample account</summary>
+		public static object Db(string sql)
+		{
+			return new XmlForm.DataAccessProxy.DataAccess().GetDBFieldValue("Business", sql);
+		}
+
 		/// <summary>A key pressed on a control (the form: its function keys; the code box: Enter, Esc)</summary>
 		public static void Key(Control control, Keys key)
 		{

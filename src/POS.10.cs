@@ -227,14 +227,14 @@ namespace Business.BusinessPOS
 				
 				foreach(DataRow dr in DataSet.Tables[strChildTableName].Rows)
 				{
-					// iRet is reset for every row, so only the outcome for the last row with a
-					// MedID decides whether settlement runs. If that row is missing from the
-					// Medicare table, iRet stays at -1.
-					iRet=-1;
 					strMedCode=dr["MedID"].ToString();
 
 					if (strMedCode==null||strMedCode=="")
 						continue;
+					// iRet is reset for every row, so only the outcome for the last row with a
+					// MedID decides whether settlement runs. If that row is missing from the
+					// Medicare table, iRet stays at -1.
+					iRet=-1;
 					itemCount++;
 					// Looks up MedID in the Medicare table, with quotes doubled for the filter
 					// expression. A row that is not found is counted but not sent.

@@ -65,7 +65,7 @@ namespace Business.BusinessPOS
 				return;
 			}
 
-			if(GetGridState() != States.SaleList)
+			if(GetGridState() != States.SelectProduct)
 				return;
 			ChangeGridState(States.SaleList.ToString());
 		

@@ -118,12 +118,14 @@ CREATE TABLE StorehouseBalance (
   PRIMARY KEY (StorehouseID, ProductID)
 );
 
+-- Stock per batch (medicine edition), with the batch's expiry date.
 CREATE TABLE StorehouseBatNoBalance (
   StorehouseID nvarchar(50) NOT NULL,
   ProductID nvarchar(50) NOT NULL,
   BatNo nvarchar(50) NOT NULL,
   BalQuantity decimal(18,4) NOT NULL DEFAULT 0,
   IsStop bit NOT NULL DEFAULT 0,
+  ExpiryDate datetime NULL,
   PRIMARY KEY (StorehouseID, ProductID, BatNo)
 );
 
@@ -238,7 +240,8 @@ GO
 
 -- Posts a POS sheet: marks it IsAcc with AccDate, moves the sold quantities out of the stock balances
 -- (a return, IsRed = 1, moves them back), and books the receipt. Fails when the sheet does not exist
--- or is already posted. A line's stock goes to its own storehouse, or the sheet's when it has none.
+-- or is already posted. A line's stock goes to its own storehouse, or the sheet's when it has none; a line
+-- with a batch number also moves the stock of that batch.
 CREATE PROCEDURE OutSheetPartitionAcc
   @SheetName nvarchar(50),
   @SheetID nvarchar(50),
@@ -306,6 +309,12 @@ BEGIN
                   AND ISNULL(NULLIF(d.StorehouseID, ''), s.StorehouseID) = StorehouseBatNoBalance.StorehouseID
                   AND d.ProductID = StorehouseBatNoBalance.ProductID
                   AND d.BatNo = StorehouseBatNoBalance.BatNo);
+
+  -- A prescription sale (medicine edition) counts its doses as paid on the prescription.
+  UPDATE RecipeSheet
+  SET PayQuantity = PayQuantity +
+      (SELECT s.RecipeQuantity * CASE s.IsRed WHEN 1 THEN -1 ELSE 1 END FROM OutSheet s WHERE s.SheetID = @SheetID)
+  WHERE SheetID = (SELECT s.RecipeSheetID FROM OutSheet s WHERE s.SheetID = @SheetID AND s.IsRecipe = 1);
 
   UPDATE OutSheet SET IsAcc = 1, AccDate = @AccDate WHERE SheetID = @SheetID;
 

@@ -64,6 +64,7 @@ namespace XmlForm.XSheet
 				if (table.HasAttribute("ColumnChanged"))
 					dataTable.ColumnChanged += (DataColumnChangeEventHandler)Handler(typeof(DataColumnChangeEventHandler), table.GetAttribute("ColumnChanged"));
 			}
+			// 建立主表的绑定管理器：新建单据（POS.New）先查它是否存在
 			BindingContext[DataSet, MainTableName].GetType();
 
 			XmlElement view = (XmlElement)definition.SelectSingleNode("View");

@@ -44,11 +44,8 @@ namespace POS.Tests
 		public void Quantity_price_discount_unit_and_delete_change_the_line_and_the_totals()
 		{
 			using (Dialogs dialogs = new Dialogs())
-			using (Business.BusinessPOS.POS pos = Till.Open(dialogs))
+			using (Business.BusinessPOS.POS pos = Till.Open(dialogs, "RepairPrice", true, "AllowDiscount", true, "DisCount", 30))
 			{
-				Till.Option("RepairPrice", true);
-				Till.Option("AllowDiscount", true);
-				Till.Option("DisCount", 30);
 				Till.Key(pos, Keys.F1);
 				Till.Type(pos, "1003");
 				Till.Type(pos, "1001");
@@ -78,11 +75,8 @@ namespace POS.Tests
 		public void Stock_quantity_and_price_limits_refuse_with_the_code_messages()
 		{
 			using (Dialogs dialogs = new Dialogs())
-			using (Business.BusinessPOS.POS pos = Till.Open(dialogs))
+			using (Business.BusinessPOS.POS pos = Till.Open(dialogs, "RepairPrice", true, "AllowDiscount", true, "DisCount", 30))
 			{
-				Till.Option("RepairPrice", true);
-				Till.Option("AllowDiscount", true);
-				Till.Option("DisCount", 30);
 				Till.Key(pos, Keys.F1);
 				Till.Type(pos, "10011");
 				Till.Type(pos, "61", Keys.F2);
@@ -102,9 +96,8 @@ namespace POS.Tests
 		public void Customer_member_and_clerk_come_from_their_lists_or_are_made_from_the_typed_name()
 		{
 			using (Dialogs dialogs = new Dialogs())
-			using (Business.BusinessPOS.POS pos = Till.Open(dialogs))
+			using (Business.BusinessPOS.POS pos = Till.Open(dialogs, "NewCustomer", true))
 			{
-				Till.Option("NewCustomer", true);
 				Till.Key(pos, Keys.F1);
 				DataRow sheet = pos.DataSet.Tables["OutSheet"].Rows[0];
 				Till.Key(pos, Keys.F8);
@@ -127,11 +120,8 @@ namespace POS.Tests
 		public void Storehouse_dialog_price_choice_and_split_display_follow_their_options()
 		{
 			using (Dialogs dialogs = new Dialogs())
-			using (Business.BusinessPOS.POS pos = Till.Open(dialogs))
+			using (Business.BusinessPOS.POS pos = Till.Open(dialogs, "CheckStorehouse", true, "SelectPrice", true, "DispartDisplay", true))
 			{
-				Till.Option("CheckStorehouse", true);
-				Till.Option("SelectPrice", true);
-				Till.Option("DispartDisplay", true);
 				dialogs.On<Business.BusinessPOS.SelectStorehouse>(form =>
 				{
 					C1.Win.C1TrueDBGrid.C1TrueDBGrid grid = (C1.Win.C1TrueDBGrid.C1TrueDBGrid)Dialogs.Field(form, "tdb");

@@ -452,6 +452,7 @@ namespace Business.BusinessPOS
 				FB.Extension = "Business.exe";
 				FB.ExtensionText = "单机版运行文件";
 				FB.ShowDialog();
+				FB.Dispose();
 				if(FileBrowser.FileName == null || FileBrowser.FileName == "" || FileBrowser.FilePath == null || FileBrowser.FilePath == "")
 					return;
 				string strValue = FileBrowser.FilePath;

@@ -654,6 +654,7 @@ namespace Business.BusinessPOS
                               {
                                   SelectStorehouse frm = new SelectStorehouse();
                                   frm.ShowDialog();
+                                  frm.Dispose();
                                   if (SelectStorehouse.sStorehouseID != null && SelectStorehouse.sStorehouseID != "")
                                       DataSet.Tables[MainTableName].Rows[0]["StorehouseID"] = SelectStorehouse.sStorehouseID;
                               }

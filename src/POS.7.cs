@@ -490,6 +490,7 @@ namespace Business.BusinessPOS
                     Application.DoEvents();
                    
                     DialogResult dr = tempSave.ShowDialog();
+                    tempSave.Dispose();
                 }
                 catch
                 {
@@ -511,6 +512,7 @@ namespace Business.BusinessPOS
 			{
 				PosLogOut frmPosLogOut = new PosLogOut();
 				DialogResult dr = frmPosLogOut.ShowDialog();
+				frmPosLogOut.Dispose();
 				if(dr == DialogResult.OK)
 					Application.Exit();
 			}

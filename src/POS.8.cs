@@ -48,6 +48,7 @@ namespace Business.BusinessPOS
 				{
 					SelectPrice frm = new SelectPrice(this);
 					frm.ShowDialog();
+					frm.Dispose();
 				}
 
 				if(GetTempQuantity(sProductID, sBatNo, sStorehouseID, 1, "", bIsRed))
@@ -89,6 +90,7 @@ namespace Business.BusinessPOS
 				{
 					SelectPrice frm = new SelectPrice(this);
 					frm.ShowDialog();
+					frm.Dispose();
 				}
 
 				if(GetTempQuantity(sProductID, sBatNo, sStorehouseID, 1, "", false))
@@ -438,6 +440,7 @@ namespace Business.BusinessPOS
 				{
 					SelectPrice frm = new SelectPrice(this);
 					frm.ShowDialog();
+					frm.Dispose();
 				}
 
 				string sProductID = Convert.ToString(TDBGridSelectProduct.Columns["ProductID"].CellValue(TDBGridSelectProduct.Row));

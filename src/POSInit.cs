@@ -228,6 +228,7 @@ namespace Business.BusinessPOS
 
 				LoginForm dlg = new LoginForm(User.DataBaseName);
 				dlg.ShowDialog();
+				dlg.Dispose();
                 // Both the dialog result and LoginForm.bolPd must pass; otherwise Logout is called
                 // before returning false.
                 if (dlg.DialogResult != DialogResult.OK || ! LoginForm.bolPd)
@@ -307,6 +308,7 @@ namespace Business.BusinessPOS
 			{
 				POSOption frmPOSOption = new POSOption();
 				frmPOSOption.ShowDialog();
+				frmPOSOption.Dispose();
 			}
 			catch(Exception error)
 			{
@@ -355,6 +357,7 @@ namespace Business.BusinessPOS
 				fBrowser.Extension = "Business.exe";
 				fBrowser.ExtensionText = "单机版运行文件";
 				fBrowser.ShowDialog();
+				fBrowser.Dispose();
 				if (FileBrowser.FileName == null ||FileBrowser.FileName == "" || FileBrowser.FilePath == null || FileBrowser.FilePath == "")
 					return;
 				string strpath=FileBrowser.FilePath;

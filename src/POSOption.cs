@@ -1035,7 +1035,9 @@ namespace Business.BusinessPOS
 		        if (DBNameCount > 0)
 		        {
 		            SelectedDataBaseName DBN = new SelectedDataBaseName(DBNameList, "");
-		            if (DBN.ShowDialog() == DialogResult.Cancel)
+		            DialogResult result = DBN.ShowDialog();
+		            DBN.Dispose();
+		            if (result == DialogResult.Cancel)
 		            {
 		                return ""; 
 		            }

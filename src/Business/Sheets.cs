@@ -41,9 +41,9 @@ namespace Business.Sheets
 			browse.SetBounds(335, 34, 75, 24);
 			browse.Click += (s, e) =>
 			{
-				OpenFileDialog dialog = new OpenFileDialog { Filter = Extension + "|" + Extension };
-				if (dialog.ShowDialog() == DialogResult.OK)
-					textPath.Text = dialog.FileName;
+				using (OpenFileDialog dialog = new OpenFileDialog { Filter = Extension + "|" + Extension })
+					if (dialog.ShowDialog() == DialogResult.OK)
+						textPath.Text = dialog.FileName;
 			};
 			Button ok = new Button { Text = "确定" };
 			ok.SetBounds(255, 68, 75, 24);
@@ -167,7 +167,10 @@ namespace Business.Sheets
 					e.Handled = true;
 				};
 				if (form.ShowDialog(owner) != DialogResult.OK || tdb.Splits[0].Rows.Count == 0)
+				{
+					form.Dispose();
 					return;
+				}
 				form.BindingContext[dt].EndCurrentEdit();
 
 				if (multi)
@@ -189,6 +192,7 @@ namespace Business.Sheets
 					SetOwnerText(owner, idName, tdb.Columns[idName].CellText(tdb.Row));
 					SetOwnerText(owner, table + "Name", tdb.Columns["Name"].CellText(tdb.Row));
 				}
+				form.Dispose();
 			}
 			catch (Exception err)
 			{

@@ -44,6 +44,7 @@ namespace POS.Tests
 				Till.Type(pos, held, Keys.Control | Keys.F);
 				Assert.Equal(held, Sheet(pos));
 				Assert.Equal(2, pos.DataSet.Tables["OutSheetDetail"].Rows.Count);
+				Assert.Equal(3m, pos.DataSet.Tables["OutSheetDetail"].Rows[0]["UnitPrice"]);
 				Assert.Equal("张三", pos.LEmployee.Text);
 				Assert.Equal(new[] { "[" + held + "]号单据没入账，请去掉分单据号", "[BJ404]号单据不存在, 请重新输入单号" }, dialogs.Messages);
 

@@ -451,9 +451,8 @@ namespace Business.BusinessPOS
                     return;
                 }
                 #region 初始化
-                decimal dTaxPrice = Convert.ToDecimal(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["TaxPrice"]);
                 decimal dQuantity = Convert.ToDecimal(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["Quantity"]);
-                decimal dOldPTAmount = dTaxPrice * dQuantity;
+                decimal dOldPTAmount = Convert.ToDecimal(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["PTAmount"]);
                 decimal dAmount = Convert.ToDecimal(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["Amount"]);
                 decimal dTaxAmount = Convert.ToDecimal(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["TaxAmount"]);
 
@@ -482,16 +481,8 @@ namespace Business.BusinessPOS
                 #endregion
 
                 #region 修改主表的汇总信息
-                decimal dNewPTAmount = dNewTaxPrice * dQuantity;
-                this.DataSet.Tables[this.MainTableName].Rows[0]["PTAmount"] = Convert.ToDecimal(this.DataSet.Tables[this.MainTableName].Rows[0]["PTAmount"])
-                    - dOldPTAmount + dNewPTAmount;
-                string sNewPTAmount = this.DataSet.Tables[this.MainTableName].Rows[0]["PTAmount"].ToString();
-                sTaxAmount = Convert.ToString(this.DataSet.Tables[this.MainTableName].Rows[0]["TaxAmount"].ToString());
-                sAmount = this.DataSet.Tables[this.MainTableName].Rows[0]["Amount"].ToString();
-                strSql = "Update OutSheet Set  PTAmount = " + sNewPTAmount + ", TaxAmount = " +
-                    sTaxAmount + ", Amount = " + sAmount +
-                    " Where SheetID = '" + this.DataSet.Tables[this.MainTableName].Rows[0]["SheetID"].ToString() + "'";
-                DAP.ExecuteSQL(Business.Sys.User.HostName, strSql);
+                decimal dNewPTAmount = Convert.ToDecimal(sPTAmount);
+                ChangePTAmountQuantity(dQuantity, dQuantity, dOldPTAmount, dNewPTAmount, dAmount, Convert.ToDecimal(sAmount), dTaxAmount, Convert.ToDecimal(sTaxAmount));
                 #endregion
             }
             catch (Exception err)

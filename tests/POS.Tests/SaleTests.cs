@@ -63,10 +63,14 @@ namespace POS.Tests
 				Assert.Equal(5.04m, line["PTAmount"]);
 				Assert.Equal(1.35m + 5.04m, pos.DataSet.Tables["OutSheet"].Rows[0]["PTAmount"]);
 				Assert.Equal(5.04m, Till.Db("Select PTAmount From OutSheetDetail Where SheetDetailID = '" + line["SheetDetailID"] + "'"));
+				Till.Type(pos, "72", Keys.F3);
+				Assert.Equal(5.4m, line["PTAmount"]);
+				Assert.Equal(1.35m + 5.4m, pos.DataSet.Tables["OutSheet"].Rows[0]["PTAmount"]);
 				Till.Key(pos, Keys.Up);
 				Till.Key(pos, Keys.F6);
 				Assert.Equal(1, Lines(pos).Rows.Count);
-				Assert.Equal(5.04m, pos.DataSet.Tables["OutSheet"].Rows[0]["PTAmount"]);
+				Assert.Equal(5.4m, pos.DataSet.Tables["OutSheet"].Rows[0]["PTAmount"]);
+				Assert.Equal(line["Amount"], Till.Db("Select Amount From OutSheet Where SheetID = '" + pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"] + "'"));
 				Assert.Equal(1, Till.Db("Select Count(*) From OutSheetDetail Where SheetID = '" + pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"] + "'"));
 			}
 		}

@@ -133,7 +133,8 @@ namespace XmlForm.XSheet
 					control.GetType().GetProperty("DataSource").SetValue(control, DataSet, null);
 				else if (name == "Bind")
 				{
-					Binding binding = control.DataBindings.Add("Text", DataSet, value, true, DataSourceUpdateMode.Never, "", element.GetAttribute("Format"));
+					DataSourceUpdateMode mode = element.GetAttribute("Update") == "OnPropertyChanged" ? DataSourceUpdateMode.OnPropertyChanged : DataSourceUpdateMode.Never;
+					Binding binding = control.DataBindings.Add("Text", DataSet, value, true, mode, "", element.GetAttribute("Format"));
 					if (element.GetAttribute("Update") == "true")
 						writeBack.Add(binding);
 					continue;

@@ -143,6 +143,8 @@ namespace POS.Tests
 				dialogs.Answer = text => text.StartsWith("删除单据的同时") ? DialogResult.No : DialogResult.None;
 				Till.Key(pos, Keys.F1);
 				string sheetID = (string)pos.DataSet.Tables["RecipeSheet"].Rows[0]["SheetID"];
+				pos.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).OfType<TextBox>()
+					.Single(b => b.DataBindings.Count > 0 && b.DataBindings[0].BindingMemberInfo.BindingField == "Name").Text = "赵六";
 				Enter(pos.TProductCode, "3001");
 				Till.Type(pos, "10", Keys.F2);
 				Enter(pos.TProductCode, "3002");
@@ -159,8 +161,8 @@ namespace POS.Tests
 				Enter(pos.TProductCode, "002");
 				Till.Key(pos, Keys.Control | Keys.S);
 				Assert.Empty(dialogs.Messages);
-				Assert.Equal(new object[] { "王医生", 3m, 0m, 1m, 5.25m, 15.75m, 25m, 75m },
-					new[] { "Doctor", "Quantity", "PayQuantity", "Fee", "Price", "Amount", "Weight", "SumWeight" }
+				Assert.Equal(new object[] { "赵六", "王医生", 3m, 0m, 1m, 5.25m, 15.75m, 25m, 75m },
+					new[] { "Name", "Doctor", "Quantity", "PayQuantity", "Fee", "Price", "Amount", "Weight", "SumWeight" }
 						.Select(c => Db("Select " + c + " From RecipeSheet Where SheetID = '" + sheetID + "'")).ToArray());
 				Assert.Equal(2, Db("Select Count(*) From RecipeSheetDetail Where SheetID = '" + sheetID + "'"));
 

@@ -56,18 +56,19 @@ namespace POS.Tests
 				Assert.Equal("零售客户", Text(form, "CustomerName"));
 				Assert.Equal("张三", Text(form, "EmployeeName"));
 				CheckBox print = (CheckBox)Dialogs.Field(form, "cBPrint");
-				Assert.False(print.Checked);
+				Assert.True(print.Checked);
 
 				Dialogs.Call(form, "buttonCustomer_Click", form, EventArgs.Empty);
 				Assert.Equal("华联超市", Text(form, "CustomerName"));
-				print.Checked = true;
+				print.Checked = false;
 				Dialogs.Call(form, "button1_Click", form, EventArgs.Empty);
 				Assert.Empty(dialogs.Messages);
 			}
 			DataSet ds = new DataSet();
 			ds.ReadXml(file, XmlReadMode.ReadSchema);
 			Assert.Equal("0002", POSOption.GetPOSOptionString(ds, "CustomerID", ""));
-			Assert.True(POSOption.GetPOSOptionBool(ds, "Print", false));
+			Assert.False(POSOption.GetPOSOptionBool(ds, "Print", true));
+			Assert.True(POSOption.GetPOSOptionBool(ds, "DisplayID", false));
 			Assert.Equal("Business", POSOption.GetPOSOptionString(ds, "DataBaseName", ""));
 		}
 

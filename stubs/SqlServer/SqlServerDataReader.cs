@@ -51,7 +51,7 @@ namespace SqlServer
             scales[i] = -1;
             if (!decl.StartsWith("tsql_")) { kinds[i] = Kind.Expression; typeNames[i] = ""; return; }
             decl = decl.Substring(5);
-            var m = Regex.Match(decl, @"^(\w+)\s*(?:\(\s*(\d+)\s*(?:,\s*(\d+)\s*)?\))?");
+            var m = Regex.Match(decl, @"^(\w+)(?: real)?\s*(?:\(\s*(\d+)\s*(?:,\s*(\d+)\s*)?\))?");
             string t = m.Groups[1].Value;
             typeNames[i] = t;
             switch (t)

@@ -244,11 +244,13 @@ namespace SqlServer
 
         static readonly string[] CharTypes = { "char", "nchar", "varchar", "nvarchar", "text", "ntext", "sysname" };
         static readonly string[] NumberTypes = { "int", "bigint", "smallint", "tinyint", "bit", "decimal", "numeric", "money", "smallmoney", "float", "real" };
+        static readonly string[] DecimalTypes = { "decimal", "numeric", "money", "smallmoney" };
         static readonly string[] DateTypes = { "datetime", "smalldatetime", "date", "datetime2" };
 
         /// <summary>
         /// CREATE TABLE with T-SQL types: each type is declared as tsql_&lt;type&gt; (same SQLite affinity,
-        /// and the reader maps it back to the SQL Server result type); IDENTITY becomes INTEGER PRIMARY KEY
+        /// and the reader maps it back to the SQL Server result type); decimal and money as tsql_&lt;type&gt; real,
+        /// so whole values stay REAL and an expression over them reads as decimal; IDENTITY becomes INTEGER PRIMARY KEY
         /// AUTOINCREMENT; text columns get the TSQL collation (case-insensitive, trailing blanks ignored).
         /// Triggers store '' and numeric text as numbers and normalise datetime text to yyyy-MM-dd HH:mm:ss.
         /// </summary>
@@ -281,7 +283,8 @@ namespace SqlServer
                 if (Array.IndexOf(CharTypes, type) >= 0) rest += " COLLATE TSQL";
                 else if (Array.IndexOf(NumberTypes, type) >= 0) conv.Add(new KeyValuePair<string, string>(name, "number"));
                 else if (Array.IndexOf(DateTypes, type) >= 0) conv.Add(new KeyValuePair<string, string>(name, "datetime"));
-                cols.Add(name + " tsql_" + type + args + " " + rest.Trim());
+                string real = Array.IndexOf(DecimalTypes, type) >= 0 ? " real" : "";
+                cols.Add(name + " tsql_" + type + real + args + " " + rest.Trim());
             }
             var sb = new StringBuilder();
             sb.Append("CREATE TABLE ").Append(table).Append(" (\n  ").Append(string.Join(",\n  ", cols)).Append("\n);\n");

@@ -45,6 +45,7 @@ namespace POS.Tests
 				Assert.Equal(held, Sheet(pos));
 				Assert.Equal(2, pos.DataSet.Tables["OutSheetDetail"].Rows.Count);
 				Assert.Equal(3m, pos.DataSet.Tables["OutSheetDetail"].Rows[0]["UnitPrice"]);
+				Assert.Equal(4.5m, pos.DataSet.Tables["OutSheetDetail"].Rows[1]["UnitPrice"]);
 				Assert.Equal("张三", pos.LEmployee.Text);
 				Assert.Equal(new[] { "[" + held + "]号单据没入账，请去掉分单据号", "[BJ404]号单据不存在, 请重新输入单号" }, dialogs.Messages);
 

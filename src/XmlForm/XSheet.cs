@@ -137,6 +137,9 @@ namespace XmlForm.XSheet
 					Binding binding = control.DataBindings.Add("Text", DataSet, value, true, mode, "", element.GetAttribute("Format"));
 					if (element.GetAttribute("Update") == "true")
 						writeBack.Add(binding);
+					// 表里没有行时绑定的控件不显示内容
+					CurrencyManager rows = (CurrencyManager)BindingContext[DataSet, value.Substring(0, value.IndexOf('.'))];
+					rows.ListChanged += delegate { if (rows.Count == 0) control.Text = ""; };
 					continue;
 				}
 				else if (eventInfo != null)

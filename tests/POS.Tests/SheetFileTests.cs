@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 using DataAccess = XmlForm.DataAccessProxy.DataAccess;
@@ -108,9 +109,13 @@ namespace POS.Tests
 				Assert.NotEqual(held, next);
 				Assert.Equal(0, pos.DataSet.Tables["OutSheetDetail"].Rows.Count);
 				Assert.Equal(1, Till.Db("Select Count(*) From OutSheet Where SheetID = '" + held + "'"));
+				Label number = pos.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).OfType<Label>()
+					.Single(l => l.DataBindings.Count > 0 && l.DataBindings[0].BindingMemberInfo.BindingField == "SheetID");
 				Till.Key(pos, Keys.Control | Keys.D);
+				Assert.Equal("", number.Text);
 				Till.Key(pos, Keys.F1);
 				Assert.Equal(next, Sheet(pos));
+				Assert.Equal(next, number.Text);
 
 				Till.Type(pos, "", Keys.Control | Keys.T);
 				Assert.Equal("日期输入为空", dialogs.Messages[1]);

@@ -16,6 +16,9 @@ namespace XmlForm.DataAccessProxy
 	/// </summary>
 	public class DataAccess
 	{
+		/// <summary>主机会话进行中的事务（BeginTransaction）</summary>
+		private static readonly Dictionary<string, KeyValuePair<DbConnection, DbTransaction>> transactions = new Dictionary<string, KeyValuePair<DbConnection, DbTransaction>>();
+
 		private static DbProviderFactory Factory
 		{
 			get { return DbProviderFactories.GetFactory(ConfigurationManager.ConnectionStrings["Business"].ProviderName); }
@@ -71,27 +74,68 @@ namespace XmlForm.DataAccessProxy
 			}
 		}
 
+		/// <summary>主机会话有事务时（BeginTransaction）在该事务中执行</summary>
 		public void ExecuteSQL(string hostName, string sql, params object[] parameters)
 		{
+			KeyValuePair<DbConnection, DbTransaction> tran;
+			if (hostName != null && transactions.TryGetValue(hostName, out tran))
+			{
+				DbCommand cmd = Command(tran.Key, sql, parameters);
+				cmd.Transaction = tran.Value;
+				cmd.ExecuteNonQuery();
+				return;
+			}
 			using (DbConnection conn = Open(User.DataBaseOf(hostName)))
 				Command(conn, sql, parameters).ExecuteNonQuery();
 		}
 
-		private static DataSet Load(string dataBaseName, string tableName, string sql)
+		/// <summary>开始主机会话的事务：此后该主机的 ExecuteSQL 都在其中，直到 CommitTransaction 或 RollbackTransaction</summary>
+		public void BeginTransaction(string hostName)
+		{
+			DbConnection conn = Open(User.DataBaseOf(hostName));
+			transactions[hostName] = new KeyValuePair<DbConnection, DbTransaction>(conn, conn.BeginTransaction());
+		}
+
+		public void CommitTransaction(string hostName)
+		{
+			EndTransaction(hostName, true);
+		}
+
+		/// <summary>撤销主机会话的事务；没有进行中的事务时返回 false</summary>
+		public bool RollbackTransaction(string hostName)
+		{
+			return EndTransaction(hostName, false);
+		}
+
+		private static bool EndTransaction(string hostName, bool commit)
+		{
+			KeyValuePair<DbConnection, DbTransaction> tran;
+			if (hostName == null || !transactions.TryGetValue(hostName, out tran))
+				return false;
+			transactions.Remove(hostName);
+			using (tran.Key)
+				if (commit)
+					tran.Value.Commit();
+				else
+					tran.Value.Rollback();
+			return true;
+		}
+
+		private static DataSet Load(string dataBaseName, string tableName, string sql, params object[] parameters)
 		{
 			DataSet ds = new DataSet();
 			using (DbConnection conn = Open(dataBaseName))
 			{
 				DbDataAdapter adapter = Factory.CreateDataAdapter();
-				adapter.SelectCommand = Command(conn, sql, new object[0]);
+				adapter.SelectCommand = Command(conn, sql, parameters);
 				adapter.Fill(ds, tableName);
 			}
 			return ds;
 		}
 
-		public DataSet GetUsersDataSet(string dataBaseName, string sql)
+		public DataSet GetUsersDataSet(string dataBaseName, string sql, params object[] parameters)
 		{
-			return Load(dataBaseName, "Users", sql);
+			return Load(dataBaseName, "Users", sql, parameters);
 		}
 
 		public DataSet DataSetLoad(string hostName, string tableName, string sql)

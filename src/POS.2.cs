@@ -49,6 +49,8 @@ namespace Business.BusinessPOS
             string OutSheetID;
             string TaxAmount;
             string RecipeQuantity;
+            //单据和明细在一个事务中存入数据库；失败时由调用者的 catch 撤销（RollbackTransaction）
+            DAP.BeginTransaction(User.HostName);
             if (Sys.Version.DBVerName.ToLower() == "medicine")
             {
                 RecipeQuantity = this.DataSet.Tables[base.MainTableName].Rows[0]["RecipeQuantity"].ToString();
@@ -119,6 +121,7 @@ namespace Business.BusinessPOS
                     DAP.ExecuteSQL(User.HostName, cmdStr);
                 }
             }
+            DAP.CommitTransaction(User.HostName);
             this.DataSet.Tables[strChildTableName].AcceptChanges();
         }
         /// <summary>

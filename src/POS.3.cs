@@ -36,7 +36,7 @@ namespace Business.BusinessPOS
 				MessageBox.Show("当前单据不包含主表定义", "提示", MessageBoxButtons.OK,MessageBoxIcon.Information);
 				return false;
 			}
-			if(base.DataSet.Tables[base.MainTableName].Rows.Count > 0)
+			if(base.DataSet.Tables.Contains(base.MainTableName) && base.DataSet.Tables[base.MainTableName].Rows.Count > 0)
 			{
 				MessageBox.Show("当前单据包含没有处理的数据,请在保存或删除数据后提取单据", "提示", MessageBoxButtons.OK,MessageBoxIcon.Information);
 				return false;

@@ -21,6 +21,8 @@ namespace Business.BusinessPOS
 		{
 			if(bPrintOrAcc)
 				return false;
+			DataRow currentNewRow = null;
+			bool bWasNewSheet = bNewSheet;
 			try
 			{
 				if(Business.Sys.Version.DBVerName.ToLower()=="medicine")
@@ -66,7 +68,6 @@ namespace Business.BusinessPOS
 				string strSaveSql="";
 				string modDataStr="";
 				DataRowView rowCurrent;
-				DataRow currentNewRow = null;
 				if( IsAcc() )
 				{
 					MessageBox.Show("该单据已经被别人入账，不能增加条目","提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
@@ -102,6 +103,8 @@ namespace Business.BusinessPOS
 					serialNumber = this.DAP.GetSerialNumber(Business.Sys.User.HostName, "OutSheetDetail");
 				else
 					serialNumber = this.DAP.GetSerialNumber(Business.Sys.User.HostName, "RecipeSheetDetail");
+				//单据和明细在一个事务中存入数据库，失败时连同新增的明细行一起撤销
+				this.DAP.BeginTransaction(Business.Sys.User.HostName);
 				currentNewRow.BeginEdit();
 				currentNewRow["SheetDetailID"] = guid;
 				currentNewRow["SN"] = serialNumber;
@@ -123,15 +126,13 @@ namespace Business.BusinessPOS
 					String strCustomerID = DataSet.Tables[MainTableName].Rows[0]["CustomerID"].ToString();
 					String strLeaguerID = DataSet.Tables[MainTableName].Rows[0]["LeaguerID"].ToString();
 					if(strLeaguerID == "")
-						strLeaguerID = "null";
-					else
-						strLeaguerID = "'" + strLeaguerID + "'";
+						strLeaguerID = null;
 					String strEmployeeID = DataSet.Tables[MainTableName].Rows[0]["EmployeeID"].ToString();
 					String strCurrencyID = DataSet.Tables[MainTableName].Rows[0]["CurrencyID"].ToString();
 					String strTypeID = DataSet.Tables[MainTableName].Rows[0]["TypeID"].ToString();
 					String strComputer = DataSet.Tables[MainTableName].Rows[0]["Computer"].ToString();
 					String strOperator = DataSet.Tables[MainTableName].Rows[0]["Operator"].ToString();
-					String strRemark = DataSet.Tables[MainTableName].Rows[0]["Remark"].ToString().Replace("'", "''");
+					String strRemark = DataSet.Tables[MainTableName].Rows[0]["Remark"].ToString();
 					String strIsRed = DataSet.Tables[MainTableName].Rows[0]["IsRed"].ToString() == "True" ? "1" : "0";
 					String strAmount = DataSet.Tables[MainTableName].Rows[0]["Amount"].ToString();
 					String strQuantity = DataSet.Tables[MainTableName].Rows[0]["Quantity"].ToString();
@@ -145,15 +146,15 @@ namespace Business.BusinessPOS
 						String strIsRecipe = DataSet.Tables[MainTableName].Rows[0]["IsRecipe"].ToString() == "True"?"1":"0";
 						String strRecipeSheetID = DataSet.Tables[MainTableName].Rows[0]["RecipeSheetID"].ToString();
 
-						strSaveSql = "Insert into OutSheet (SheetID, SheetDate, IsPos, StorehouseID, CustomerID,LeaguerID, EmployeeID, CurrencyID, TypeID, Computer, Operator, Remark, IsRed, Amount, Quantity, PTAmount, TaxAmount, PrintCount, RecipeQuantity, Fee, IsRecipe, RecipeSheetID ) Values('" + strSheetID + "','" + strSheetDate + "', 1, '" + strStorehouseID + "','"+ strCustomerID + "'," + strLeaguerID + ",'" + strEmployeeID + "','" + strCurrencyID + "','" + strTypeID + "','" + strComputer + "','"+ strOperator + "','" + strRemark + "'," + strIsRed + "," + strAmount + "," + strQuantity + "," + strPTAmount + "," + strTaxAmount + "," + strPrintCount + "," + strRecipeQuantity + "," + strFee + "," + strIsRecipe + ",'"+ strRecipeSheetID+"')";
-						this.DAP.ExecuteSQL(Business.Sys.User.HostName, strSaveSql);
+						strSaveSql = "Insert into OutSheet (SheetID, SheetDate, IsPos, StorehouseID, CustomerID,LeaguerID, EmployeeID, CurrencyID, TypeID, Computer, Operator, Remark, IsRed, Amount, Quantity, PTAmount, TaxAmount, PrintCount, RecipeQuantity, Fee, IsRecipe, RecipeSheetID ) Values(@SheetID, @SheetDate, 1, @StorehouseID, @CustomerID, @LeaguerID, @EmployeeID, @CurrencyID, @TypeID, @Computer, @Operator, @Remark, @IsRed, @Amount, @Quantity, @PTAmount, @TaxAmount, @PrintCount, @RecipeQuantity, @Fee, @IsRecipe, @RecipeSheetID)";
+						this.DAP.ExecuteSQL(Business.Sys.User.HostName, strSaveSql, "@SheetID", strSheetID, "@SheetDate", strSheetDate, "@StorehouseID", strStorehouseID, "@CustomerID", strCustomerID, "@LeaguerID", strLeaguerID, "@EmployeeID", strEmployeeID, "@CurrencyID", strCurrencyID, "@TypeID", strTypeID, "@Computer", strComputer, "@Operator", strOperator, "@Remark", strRemark, "@IsRed", strIsRed, "@Amount", strAmount, "@Quantity", strQuantity, "@PTAmount", strPTAmount, "@TaxAmount", strTaxAmount, "@PrintCount", strPrintCount, "@RecipeQuantity", strRecipeQuantity, "@Fee", strFee, "@IsRecipe", strIsRecipe, "@RecipeSheetID", strRecipeSheetID);
 					}
 					else
 					{
 						String strDiscount = DataSet.Tables[MainTableName].Rows[0]["Discount"].ToString();
 
-						strSaveSql = "Insert into OutSheet (SheetID, SheetDate, IsPos, StorehouseID, CustomerID, LeaguerID,EmployeeID, CurrencyID, TypeID, Computer, Operator, Remark, IsRed, Amount, Quantity, PTAmount, TaxAmount, PrintCount, Discount ) Values('" + strSheetID + "','" + strSheetDate + "', 1, '" + strStorehouseID + "','"+ strCustomerID + "'," + strLeaguerID + ",'" + strEmployeeID + "','" + strCurrencyID + "','" + strTypeID + "','" + strComputer + "','"+ strOperator + "','" + strRemark + "'," + strIsRed + "," + strAmount + "," + strQuantity + "," + strPTAmount + "," + strTaxAmount + "," + strPrintCount + ", " + strDiscount + ")";
-						this.DAP.ExecuteSQL(Business.Sys.User.HostName, strSaveSql);
+						strSaveSql = "Insert into OutSheet (SheetID, SheetDate, IsPos, StorehouseID, CustomerID, LeaguerID,EmployeeID, CurrencyID, TypeID, Computer, Operator, Remark, IsRed, Amount, Quantity, PTAmount, TaxAmount, PrintCount, Discount ) Values(@SheetID, @SheetDate, 1, @StorehouseID, @CustomerID, @LeaguerID, @EmployeeID, @CurrencyID, @TypeID, @Computer, @Operator, @Remark, @IsRed, @Amount, @Quantity, @PTAmount, @TaxAmount, @PrintCount, @Discount)";
+						this.DAP.ExecuteSQL(Business.Sys.User.HostName, strSaveSql, "@SheetID", strSheetID, "@SheetDate", strSheetDate, "@StorehouseID", strStorehouseID, "@CustomerID", strCustomerID, "@LeaguerID", strLeaguerID, "@EmployeeID", strEmployeeID, "@CurrencyID", strCurrencyID, "@TypeID", strTypeID, "@Computer", strComputer, "@Operator", strOperator, "@Remark", strRemark, "@IsRed", strIsRed, "@Amount", strAmount, "@Quantity", strQuantity, "@PTAmount", strPTAmount, "@TaxAmount", strTaxAmount, "@PrintCount", strPrintCount, "@Discount", strDiscount);
 					}
 					DataSet.Tables[MainTableName].AcceptChanges();
 					
@@ -166,8 +167,8 @@ namespace Business.BusinessPOS
 						String strAmount = DataSet.Tables[MainTableName].Rows[0]["Amount"].ToString();
 						String strPTAmount = DataSet.Tables[MainTableName].Rows[0]["PTAmount"].ToString();
 						String strQuantity = DataSet.Tables[MainTableName].Rows[0]["Quantity"].ToString();
-						modDataStr = "Update OutSheet Set Quantity = " + strQuantity + ", Amount = " + strAmount + ", PTAmount = " + strPTAmount + " Where SheetID = '" + DataSet.Tables[MainTableName].Rows[0]["SheetID"].ToString() +"'";
-						this.DAP.ExecuteSQL(Business.Sys.User.HostName, modDataStr);
+						modDataStr = "Update OutSheet Set Quantity = @Quantity, Amount = @Amount, PTAmount = @PTAmount Where SheetID = @SheetID";
+						this.DAP.ExecuteSQL(Business.Sys.User.HostName, modDataStr, "@Quantity", strQuantity, "@Amount", strAmount, "@PTAmount", strPTAmount, "@SheetID", DataSet.Tables[MainTableName].Rows[0]["SheetID"].ToString());
 						DataSet.Tables[MainTableName].AcceptChanges();
 					}
 					else
@@ -178,17 +179,17 @@ namespace Business.BusinessPOS
 						String strSheetDate = DataSet.Tables[MainTableName].Rows[0]["SheetDate"].ToString();
 						String strComputer = DataSet.Tables[MainTableName].Rows[0]["Computer"].ToString();
 						String strOperator = DataSet.Tables[MainTableName].Rows[0]["Operator"].ToString();
-						String strRemark = DataSet.Tables[MainTableName].Rows[0]["Remark"].ToString().Replace("'", "''");
+						String strRemark = DataSet.Tables[MainTableName].Rows[0]["Remark"].ToString();
 						String strFee = DataSet.Tables[MainTableName].Rows[0]["Fee"].ToString();
 						String strPrice = DataSet.Tables[MainTableName].Rows[0]["Price"].ToString();
-						String strName = DataSet.Tables[MainTableName].Rows[0]["Name"].ToString().Replace("'", "''");
-						String strDoctor = DataSet.Tables[MainTableName].Rows[0]["Doctor"].ToString().Replace("'", "''");
+						String strName = DataSet.Tables[MainTableName].Rows[0]["Name"].ToString();
+						String strDoctor = DataSet.Tables[MainTableName].Rows[0]["Doctor"].ToString();
 						String strPayQuantity = DataSet.Tables[MainTableName].Rows[0]["PayQuantity"].ToString();
 						String strSumWeight = DataSet.Tables[MainTableName].Rows[0]["SumWeight"].ToString();
 						String strWeight = DataSet.Tables[MainTableName].Rows[0]["Weight"].ToString();
 
-						modDataStr = "Update RecipeSheet Set Quantity = " + strQuantity + ", Amount = " + strAmount + ", SheetID = '" + strSheetID + "', SheetDate = '" + strSheetDate + "', Computer = '" + strComputer + "', Operator = '" + strOperator + "', Remark = '" + strRemark + "', Fee = " + strFee + ", Price = " + strPrice + ", Name = '" + strName + "', Doctor = '" + strDoctor + "', PayQuantity = "+ strPayQuantity+", SumWeight = " + strSumWeight + ", Weight = " + strWeight + " Where SheetID = '" + DataSet.Tables[MainTableName].Rows[0]["SheetID"].ToString() +"'";
-						this.DAP.ExecuteSQL(Business.Sys.User.HostName, modDataStr);
+						modDataStr = "Update RecipeSheet Set Quantity = @Quantity, Amount = @Amount, SheetID = @SheetID, SheetDate = @SheetDate, Computer = @Computer, Operator = @Operator, Remark = @Remark, Fee = @Fee, Price = @Price, Name = @Name, Doctor = @Doctor, PayQuantity = @PayQuantity, SumWeight = @SumWeight, Weight = @Weight Where SheetID = @SheetID";
+						this.DAP.ExecuteSQL(Business.Sys.User.HostName, modDataStr, "@Quantity", strQuantity, "@Amount", strAmount, "@SheetID", strSheetID, "@SheetDate", strSheetDate, "@Computer", strComputer, "@Operator", strOperator, "@Remark", strRemark, "@Fee", strFee, "@Price", strPrice, "@Name", strName, "@Doctor", strDoctor, "@PayQuantity", strPayQuantity, "@SumWeight", strSumWeight, "@Weight", strWeight);
 						DataSet.Tables[MainTableName].AcceptChanges();
 					}
 				}
@@ -208,17 +209,17 @@ namespace Business.BusinessPOS
 						string batno = currentNewRow["BatNo"].ToString();
 						string unitName = currentNewRow["UnitName"].ToString();
 						string expirydate = currentNewRow["ExpiryDate"].ToString();
-						strSaveSql = "Insert into OutSheetDetail (SheetDetailID, SheetID, ProductID, UnitName, UnitQuantity, Quantity, StorehouseID, SN, Amount, TaxPrice, Price, RefPrice, PTAmount, TaxAmount, BatNo, ExpiryDate) Values('" + detailGUID.ToString() + "', '" + sheetGUID + "', '" + productGUID + "', '" + unitName + "', 1, 1, '" + storehouseGUID + "', " + serialNumber.ToString() + ", " + amount + ", " + taxprice + ", " + price + ", " + refprice + ", " + ptamount + ", " + taxamount + ", '"+batno+"', '"+expirydate+"')";
-						this.DAP.ExecuteSQL(Business.Sys.User.HostName, strSaveSql);
+						strSaveSql = "Insert into OutSheetDetail (SheetDetailID, SheetID, ProductID, UnitName, UnitQuantity, Quantity, StorehouseID, SN, Amount, TaxPrice, Price, RefPrice, PTAmount, TaxAmount, BatNo, ExpiryDate) Values(@SheetDetailID, @SheetID, @ProductID, @UnitName, 1, 1, @StorehouseID, @SN, @Amount, @TaxPrice, @Price, @RefPrice, @PTAmount, @TaxAmount, @BatNo, @ExpiryDate)";
+						this.DAP.ExecuteSQL(Business.Sys.User.HostName, strSaveSql, "@SheetDetailID", detailGUID, "@SheetID", sheetGUID, "@ProductID", productGUID, "@UnitName", unitName, "@StorehouseID", storehouseGUID, "@SN", serialNumber, "@Amount", amount, "@TaxPrice", taxprice, "@Price", price, "@RefPrice", refprice, "@PTAmount", ptamount, "@TaxAmount", taxamount, "@BatNo", batno, "@ExpiryDate", expirydate);
 					}
 					else
 					{
 						string quantity = currentNewRow["Quantity"].ToString();
 						string batno = currentNewRow["BatNo"].ToString();
 						string expirydate = currentNewRow["ExpiryDate"].ToString();
-						string remark = currentNewRow["Remark"].ToString().Replace("'", "''");
-						strSaveSql = "Insert into RecipeSheetDetail (SheetDetailID, SheetID, ProductID, Quantity, StorehouseID, SN, Amount, Price, BatNo, ExpiryDate, Remark) Values('" + detailGUID.ToString() + "', '" + sheetGUID + "', '" + productGUID + "', " + quantity +", '" + storehouseGUID + "', " + serialNumber.ToString() + ", " + amount + ", " + price + ", '"+batno+"', '"+expirydate+"', '"+remark+"')";
-						this.DAP.ExecuteSQL(Business.Sys.User.HostName, strSaveSql);
+						string remark = currentNewRow["Remark"].ToString();
+						strSaveSql = "Insert into RecipeSheetDetail (SheetDetailID, SheetID, ProductID, Quantity, StorehouseID, SN, Amount, Price, BatNo, ExpiryDate, Remark) Values(@SheetDetailID, @SheetID, @ProductID, @Quantity, @StorehouseID, @SN, @Amount, @Price, @BatNo, @ExpiryDate, @Remark)";
+						this.DAP.ExecuteSQL(Business.Sys.User.HostName, strSaveSql, "@SheetDetailID", detailGUID, "@SheetID", sheetGUID, "@ProductID", productGUID, "@Quantity", quantity, "@StorehouseID", storehouseGUID, "@SN", serialNumber, "@Amount", amount, "@Price", price, "@BatNo", batno, "@ExpiryDate", expirydate, "@Remark", remark);
 					}
 				else
 				{
@@ -227,9 +228,10 @@ namespace Business.BusinessPOS
 					string refprice = currentNewRow["RefPrice"].ToString();
 					string taxprice = currentNewRow["TaxPrice"].ToString();
 					string unitName = currentNewRow["UnitName"].ToString();
-					strSaveSql = "Insert into OutSheetDetail (SheetDetailID, SheetID, ProductID, UnitName, UnitQuantity, Quantity, StorehouseID, SN, Amount, TaxPrice, Price, RefPrice, PTAmount, TaxAmount) Values('" + detailGUID.ToString() + "', '" + sheetGUID + "', '" + productGUID + "', '" + unitName + "', 1, 1, '" + storehouseGUID + "', " + serialNumber.ToString() + ", " + amount + ", " + taxprice + ", " + price + ", " + refprice + ", " + ptamount + ", " + taxamount + ")";
-					this.DAP.ExecuteSQL(Business.Sys.User.HostName, strSaveSql);
+					strSaveSql = "Insert into OutSheetDetail (SheetDetailID, SheetID, ProductID, UnitName, UnitQuantity, Quantity, StorehouseID, SN, Amount, TaxPrice, Price, RefPrice, PTAmount, TaxAmount) Values(@SheetDetailID, @SheetID, @ProductID, @UnitName, 1, 1, @StorehouseID, @SN, @Amount, @TaxPrice, @Price, @RefPrice, @PTAmount, @TaxAmount)";
+					this.DAP.ExecuteSQL(Business.Sys.User.HostName, strSaveSql, "@SheetDetailID", detailGUID, "@SheetID", sheetGUID, "@ProductID", productGUID, "@UnitName", unitName, "@StorehouseID", storehouseGUID, "@SN", serialNumber, "@Amount", amount, "@TaxPrice", taxprice, "@Price", price, "@RefPrice", refprice, "@PTAmount", ptamount, "@TaxAmount", taxamount);
 				}
+				this.DAP.CommitTransaction(Business.Sys.User.HostName);
 				DataSet.Tables[strChildTableName].AcceptChanges();
 				if(!bRecipe)
 					if(Business.Sys.Version.DBVerName.ToLower()=="medicine")
@@ -261,6 +263,13 @@ namespace Business.BusinessPOS
 			}
 			catch(Exception e)
 			{
+				AddAllTableRowEvents();
+				if(this.DAP.RollbackTransaction(Business.Sys.User.HostName))
+				{
+					bNewSheet = bWasNewSheet;
+					if(currentNewRow.RowState != DataRowState.Detached)
+						DataSet.Tables[strChildTableName].Rows.Remove(currentNewRow);
+				}
 				MessageBox.Show("新建单据明细条目错误："+ e.Message,"提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
 				return false;
 			}
@@ -275,10 +284,10 @@ namespace Business.BusinessPOS
 				switch(Business.Sys.Version.DBVerName.ToLower())
 				{
 					case "medicine":
-						selectStr=@"ProductID = '" + cdb.Columns["ProductID"].CellValue(cdb.Row).ToString() + @"' And BatNo = '" + cdb.Columns["BatNo"].CellValue(cdb.Row).ToString() + @"' And StorehouseID = '" + cdb.Columns["StorehouseID"].CellValue(cdb.Row).ToString() + @"'";
+						selectStr=@"ProductID = '" + cdb.Columns["ProductID"].CellValue(cdb.Row).ToString().Replace("'", "''") + @"' And BatNo = '" + cdb.Columns["BatNo"].CellValue(cdb.Row).ToString().Replace("'", "''") + @"' And StorehouseID = '" + cdb.Columns["StorehouseID"].CellValue(cdb.Row).ToString().Replace("'", "''") + @"'";
 						break;
 					default:
-						selectStr=@"ProductID = '" + cdb.Columns["ProductID"].CellValue(cdb.Row).ToString() + @"' And StorehouseID = '" + cdb.Columns["StorehouseID"].CellValue(cdb.Row).ToString() + @"'";
+						selectStr=@"ProductID = '" + cdb.Columns["ProductID"].CellValue(cdb.Row).ToString().Replace("'", "''") + @"' And StorehouseID = '" + cdb.Columns["StorehouseID"].CellValue(cdb.Row).ToString().Replace("'", "''") + @"'";
 						break;
 				}
 				dr =base.DataSet.Tables[sTableName].Select(selectStr);

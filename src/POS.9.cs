@@ -115,6 +115,7 @@ namespace Business.BusinessPOS
 			}
 			catch(Exception ex)
 			{
+				DAP.RollbackTransaction(User.HostName);
 				MessageBox.Show("退货操作错误: " +ex.Message,"提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
 			}
 		}

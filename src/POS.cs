@@ -61,6 +61,7 @@ namespace Business.BusinessPOS
 					if(StartIni.Trim().ToLower()=="recipesheet")
 						bIsRecipeSheet = true;
 				}
+				readIni.Close();
 			}
 			if(bIsRecipeSheet)
 				base.SheetName="RecipeSheet";
@@ -627,6 +628,7 @@ namespace Business.BusinessPOS
 				}
 				catch(Exception err)
 				{
+					DAP.RollbackTransaction(User.HostName);
 					MessageBox.Show("数据保存出错："+err.Message,"提示",
 						MessageBoxButtons.OK,MessageBoxIcon.Information);
 					return false;
@@ -746,8 +748,9 @@ namespace Business.BusinessPOS
 			}
 			strSQL=strSQL+", RunID ='"+Business.Sys.User.RunID+"'";
 			strSQL=strSQL+" Where SheetID = '"+DataSet.Tables[MainTableName].Rows[0]["SheetID"].ToString().Replace("'","''")+"'";
+			//单据和明细在一个事务中更新；失败时由 Save 的 catch 撤销，数据集的修改也留待重试
+			DAP.BeginTransaction(User.HostName);
 			DAP.ExecuteSQL(User.HostName,strSQL);
-			DataSet.Tables[MainTableName].AcceptChanges();
 
 			string sDetailID,sPartID,sQty,sPrice,sRefPrice,sAmt,sPTAmt,sTAmt,sTPrice,sDHRID,sBatNo,sExpDate,sDiscountSingle;
 			foreach(DataRow rows in DataSet.Tables[strChildTableName].Rows)
@@ -798,6 +801,8 @@ namespace Business.BusinessPOS
 					DAP.ExecuteSQL(User.HostName,strSQL);
 				}
 			}
+			DAP.CommitTransaction(User.HostName);
+			DataSet.Tables[MainTableName].AcceptChanges();
 			DataSet.Tables[strChildTableName].AcceptChanges();
 		}
 		#endregion

@@ -33,9 +33,9 @@ namespace XmlForm.XForm
 
 		/// <summary>
 		/// 以窗体的成员（属性、字段、方法，{方法(参数,参数)} 的参数为字符串）或 Business.Sys 的静态类（User、Sheet、Domain、Version）
-		/// 填充 {Name} 与 {Name.Member}，值中的单引号加倍
+		/// 填充 {Name} 与 {Name.Member}，值中的单引号加倍（quote 为 false 时值原样填入，如新行的默认值）
 		/// </summary>
-		public static string RegexSql(string sql, object form)
+		public static string RegexSql(string sql, object form, bool quote = true)
 		{
 			return Placeholder.Replace(sql, m =>
 			{
@@ -43,7 +43,7 @@ namespace XmlForm.XForm
 				object value = type != null && m.Groups[2].Success ? null : MemberValue(form.GetType(), form, m.Groups[1].Value, m.Groups[3]);
 				if (m.Groups[2].Success)
 					value = type != null ? MemberValue(type, null, m.Groups[2].Value, m.Groups[3]) : MemberValue(value.GetType(), value, m.Groups[2].Value, m.Groups[3]);
-				return Convert.ToString(value).Replace("'", "''");
+				return quote ? Convert.ToString(value).Replace("'", "''") : Convert.ToString(value);
 			});
 		}
 

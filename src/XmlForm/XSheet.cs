@@ -257,7 +257,7 @@ namespace XmlForm.XSheet
 		{
 			foreach (XmlElement column in ColumnDefinitions(e.Row.Table.TableName, "Default"))
 			{
-				string value = XFormYaccClass.RegexSql(column.GetAttribute("Default"), this);
+				string value = XFormYaccClass.RegexSql(column.GetAttribute("Default"), this, false);
 				if (column.HasAttribute("FirstOfList"))
 					value = value.Split(',')[0].Trim('\'');
 				if (value != "")
@@ -304,17 +304,27 @@ namespace XmlForm.XSheet
 					BindingContext[DataSet, table.TableName].EndCurrentEdit();
 		}
 
-		/// <summary>把主表与子表的变动写入数据库</summary>
+		/// <summary>把主表与子表的变动在一个事务中写入数据库，失败时一行也不写</summary>
 		public void SaveData()
 		{
 			DataTable main = DataSet.Tables[MainTableName];
 			DataTable child = main.ChildRelations[0].ChildTable;
-			foreach (DataTable table in new DataTable[] { child, main })
-				foreach (DataRow row in table.Select("", "", DataViewRowState.Deleted))
-					SaveRow(table, row, "Delete From " + table.TableName);
-			foreach (DataTable table in new DataTable[] { main, child })
-				foreach (DataRow row in table.Select("", "", DataViewRowState.Added | DataViewRowState.ModifiedCurrent))
-					SaveRow(table, row, row.RowState == DataRowState.Added ? "Insert Into " + table.TableName : "Update " + table.TableName + " Set ");
+			DAP.BeginTransaction(Business.Sys.User.HostName);
+			try
+			{
+				foreach (DataTable table in new DataTable[] { child, main })
+					foreach (DataRow row in table.Select("", "", DataViewRowState.Deleted))
+						SaveRow(table, row, "Delete From " + table.TableName);
+				foreach (DataTable table in new DataTable[] { main, child })
+					foreach (DataRow row in table.Select("", "", DataViewRowState.Added | DataViewRowState.ModifiedCurrent))
+						SaveRow(table, row, row.RowState == DataRowState.Added ? "Insert Into " + table.TableName : "Update " + table.TableName + " Set ");
+				DAP.CommitTransaction(Business.Sys.User.HostName);
+			}
+			catch
+			{
+				DAP.RollbackTransaction(Business.Sys.User.HostName);
+				throw;
+			}
 			DataSet.AcceptChanges();
 		}
 

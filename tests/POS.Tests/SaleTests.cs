@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Windows.Forms;
 using Xunit;
+using DataAccess = XmlForm.DataAccessProxy.DataAccess;
 
 namespace POS.Tests
 {
@@ -37,6 +38,60 @@ namespace POS.Tests
 				Till.Type(pos, "1002");
 				Assert.Equal(new[] { "编码为: 9999 的商品不存在", "编号:1002 的商品已在单据列表中，请修改数量" }, dialogs.Messages);
 				Assert.Equal(2, Lines(pos).Rows.Count);
+			}
+		}
+
+		[Fact]
+		public void A_quote_in_the_cashier_or_unit_name_is_saved_as_it_stands()
+		{
+			Till.NewDatabase();
+			DataAccess da = new DataAccess();
+			da.ExecSQL("Business", "Update Users Set Name = @Name Where Code = '001'", "@Name", "O'Neil");
+			da.ExecSQL("Business", "Update Product Set Unit = @Unit Where ProductID = '1002'", "@Unit", "6's");
+			using (Dialogs dialogs = new Dialogs())
+			{
+				Assert.True(Till.Login(dialogs, "001", "123"));
+				using (Business.BusinessPOS.POS pos = new Business.BusinessPOS.POS(null, "OutSheet", "Business", "POS.xsd", "POS.xml", new Business.BusinessPOS.POSBack()))
+				{
+					pos.Show();
+					Till.Key(pos, Keys.F1);
+					Till.Type(pos, "1002");
+					Assert.Empty(dialogs.Messages);
+					string sheetID = (string)pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"];
+					Assert.Equal("O'Neil", Till.Db("Select Operator From OutSheet Where SheetID = '" + sheetID + "'"));
+					Assert.Equal("6's", Till.Db("Select UnitName From OutSheetDetail Where SheetID = '" + sheetID + "'"));
+				}
+			}
+		}
+
+		[Fact]
+		public void A_line_the_database_refuses_leaves_no_line_and_no_sheet_behind_and_later_lines_still_compute()
+		{
+			DataAccess da = new DataAccess();
+			using (Dialogs dialogs = new Dialogs())
+			using (Business.BusinessPOS.POS pos = Till.Open(dialogs))
+			{
+				Till.Key(pos, Keys.F1);
+				string sheetID = (string)pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"];
+				da.ExecSQL("Business", "Alter Table OutSheetDetail Rename Column UnitQuantity To UnitCount");
+				Till.Type(pos, "1002");
+				Assert.StartsWith("新建单据明细条目错误", dialogs.Messages[0]);
+				Assert.Equal(0, Lines(pos).Rows.Count);
+				Assert.Equal(0, Till.Db("Select Count(*) From OutSheet"));
+
+				da.ExecSQL("Business", "Alter Table OutSheetDetail Rename Column UnitCount To UnitQuantity");
+				Till.Type(pos, "1002");
+				Assert.Equal(1, Lines(pos).Rows.Count);
+				Assert.Equal(1, Till.Db("Select Count(*) From OutSheetDetail Where SheetID = '" + sheetID + "'"));
+				Assert.Equal(3m, Till.Db("Select PTAmount From OutSheet Where SheetID = '" + sheetID + "'"));
+
+				da.ExecSQL("Business", "Alter Table Counters Rename To CountersAway");
+				Till.Type(pos, "1003");
+				da.ExecSQL("Business", "Alter Table CountersAway Rename To Counters");
+				Assert.Equal(2, dialogs.Messages.Count);
+				Till.Type(pos, "2", Keys.F2);
+				Assert.Equal(6m, Lines(pos).Rows[0]["PTAmount"]);
+				Assert.Equal(6m, Till.Db("Select PTAmount From OutSheet Where SheetID = '" + sheetID + "'"));
 			}
 		}
 

@@ -90,6 +90,13 @@ namespace POS.Tests
 				Till.Key(pos, Keys.Control | Keys.D);
 				Till.Type(pos, open, Keys.Control | Keys.R);
 				Assert.Equal(new[] { "[" + sold + "]号单据已退过，请重新输入单号", "[" + redID + "]号单据不存在, 请重新输入单号", "[" + open + "]号单据不存在, 请重新输入单号" }, dialogs.Messages);
+
+				string second = Sell(pos, dialogs, "1002");
+				Till.Key(pos, Keys.Control | Keys.D);
+				new DataAccess().ExecSQL("Business", "Alter Table OutSheetDetail Rename Column RefPrice To RefPriceAway");
+				Till.Type(pos, second, Keys.Control | Keys.R);
+				Assert.StartsWith("退货操作错误", dialogs.Messages[dialogs.Messages.Count - 1]);
+				Assert.Equal(0, Till.Db("Select Count(*) From OutSheet Where OutSheetID = '" + second + "'"));
 			}
 		}
 

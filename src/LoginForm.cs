@@ -42,12 +42,12 @@ namespace Business.BusinessPOS
 			InitializeComponent();
 
 			//
-			//绑定用户数据集
+			//检查账套的连接；用户与口令在登录时按输入的代码和口令到数据库中查找（Login）
 			//
 			ds.Reset();
 			try
 			{
-				ds.Merge(da.GetUsersDataSet (DataBaseName,"select * from Users Where IsPos = 1 "));
+				ds.Merge(da.GetUsersDataSet (DataBaseName,"select top 0 * from Users Where IsPos = 1 "));
 			}
 			catch(System.Net.Sockets.SocketException ex1)
 			{
@@ -380,6 +380,8 @@ namespace Business.BusinessPOS
 		
 		public bool Login()
 		{
+			ds.Reset();
+			ds.Merge(da.GetUsersDataSet(DataBaseName, "select * from Users Where IsPos = 1 And Code = @Code And IsNull(Password, '') = @Password", "@Code", textBox1.Text.Trim(), "@Password", txbPwd.Text));
 			try
 			{
 				strName = textBox1.Text.Trim();
@@ -458,8 +460,9 @@ namespace Business.BusinessPOS
 				string strValue = FileBrowser.FilePath;
 				
 				RegistryKey 计算机中的软件 = Microsoft.Win32.Registry.LocalMachine 
-				   .OpenSubKey("SOFTWARE\\Business",true);				 
+				   .CreateSubKey("SOFTWARE\\Business");				 
 				 计算机中的软件.SetValue(sVersion,strValue);
+				 计算机中的软件.Close();
 						
 			}
 			catch{}

@@ -65,9 +65,10 @@ namespace Business.BusinessPOS
 				//如果没有key，创建一个
 				if(regkey == null)
 				{
-					Registry.LocalMachine.CreateSubKey("SOFTWARE");
+					Registry.LocalMachine.CreateSubKey("SOFTWARE").Close();
 					regkey = Registry.LocalMachine.OpenSubKey("SOFTWARE" , true);
-					regkey.CreateSubKey("Business");
+					regkey.CreateSubKey("Business").Close();
+					regkey.Close();
 					regkey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Business");
 				}
 				
@@ -98,6 +99,7 @@ namespace Business.BusinessPOS
 				
 				//取正在使用的单机版路径
 				objSingledir=regkey.GetValue(strVersionName);
+				regkey.Close();
 				// Each missing-path case offers SetSingleDir and still returns false, so the
 				// stored folder is only used on the next login.
 				if(objSingledir!=null)
@@ -363,6 +365,7 @@ namespace Business.BusinessPOS
 				string strpath=FileBrowser.FilePath;
 				RegistryKey regkey =Registry.LocalMachine.OpenSubKey("SOFTWARE\\Business",true) ;	
 				regkey.SetValue(sVersion,strpath);
+				regkey.Close();
 				
 			}
 			catch

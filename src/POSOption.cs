@@ -1402,7 +1402,7 @@ namespace Business.BusinessPOS
                     result = da.GetDBFieldValue(Sys.User.DataBaseName, "Select Name From [" + this.tBAccountName.Text.Replace("]", "]]") + "]..Storehouse Where StorehouseID = '" + itemid.TrimStart('\'').TrimEnd('\'').Replace("'", "''") + "'");
                     if (result == null)
                     {
-                        this.StorehouseID.Text = "";
+                        this.StorehouseID.Text = ("," + this.StorehouseID.Text + ",").Replace("," + itemid + ",", ",").Trim(',');
                     }
                     else
                     {

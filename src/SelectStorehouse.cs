@@ -72,10 +72,11 @@ namespace Business.BusinessPOS
                 tdb.Splits[0].DisplayColumns[1].Style.HorizontalAlignment = C1.Win.C1TrueDBGrid.AlignHorzEnum.Near;
 
             }
-            catch
+            catch (Exception e)
             {
-                // A load failure leaves the dialog open with an unbound grid and a null result.
+                // A load failure is shown; the dialog opens with an unbound grid and a null result.
                 sStorehouseID = null;
+                MessageBox.Show("读取仓库列表出错：" + e.Message, "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
 
 

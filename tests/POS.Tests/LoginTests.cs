@@ -35,6 +35,7 @@ namespace POS.Tests
 				Assert.Contains("用户或口令不正确！请重新输入", dialogs.Messages);
 			}
 			LoginForm form = new LoginForm("Business");
+			Assert.Empty(((DataSet)Dialogs.Field(form, "ds")).Tables["Users"].Rows);
 			using (Dialogs dialogs = new Dialogs())
 			{
 				form.Show();

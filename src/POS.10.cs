@@ -405,14 +405,14 @@ namespace Business.BusinessPOS
 				// Text that cannot be parsed throws here, before the row or the database is
 				// changed, and the catch reports it.
 				DateTime sdate=Convert.ToDateTime(str);
-				this.DataSet.Tables[MainTableName].Rows[0]["SheetDate"]=sdate;
-				DataSet.Tables[MainTableName].AcceptChanges();
 
 				string strSQL;
 				// The database receives the trimmed text as typed, while the row receives the
-				// parsed DateTime.
+				// parsed DateTime, only after the database has taken it.
 				strSQL="Update OutSheet Set SheetDate='"+str.Replace("'", "''")+"' Where SheetID = '"+this.DataSet.Tables[MainTableName].Rows[0]["SheetID"].ToString().Replace("'", "''")+"'";
 				this.DAP.ExecuteSQL(Business.Sys.User.HostName,strSQL);
+				this.DataSet.Tables[MainTableName].Rows[0]["SheetDate"]=sdate;
+				DataSet.Tables[MainTableName].AcceptChanges();
 				// The box is cleared only after success, so a failed entry stays in place for
 				// correction.
 				this.tBProductCode.Text ="";

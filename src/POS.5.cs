@@ -189,7 +189,7 @@ namespace Business.BusinessPOS
                     }
                     else
                     {
-                        TDBGridE.Visible = true;
+                        if (this.TDBGridE != null) TDBGridE.Visible = true;
                         if (this.TDBGridSP != null) this.TDBGridSP.Visible = false;
                         if (this.TDBGridE != null) this.TDBGridE.Visible = true;
                         if (this.TDBGridC != null) this.TDBGridC.Visible = false;
@@ -223,7 +223,7 @@ namespace Business.BusinessPOS
                     }
                     else
                     {
-                        TDBGridE.Visible = true;
+                        if (this.TDBGridE != null) TDBGridE.Visible = true;
                         if (this.TDBGridSP != null) this.TDBGridSP.Visible = false;
                         if (this.TDBGridE != null) this.TDBGridE.Visible = false;
                         if (this.TDBGridC != null) this.TDBGridC.Visible = false;
@@ -367,7 +367,7 @@ namespace Business.BusinessPOS
         {
             SaveDS.Merge(base.DataSet, true);
             this.RepairSaveDSSheetID();
-            SaveDS.WriteXml("SaveData.xml", System.Data.XmlWriteMode.WriteSchema);
+            SaveDS.WriteXml(Application.StartupPath + "\\SaveData.xml", System.Data.XmlWriteMode.WriteSchema);
 
             Application.DoEvents();
 
@@ -380,18 +380,19 @@ namespace Business.BusinessPOS
         /// </summary>
         private void SaveXmlData()
         {
+            POSBack cw = null;
             try
             {
                 if (File.Exists(Application.StartupPath + "\\SaveData.xml"))
                 {
                     Application.DoEvents();
 
-                    POSBack cw = new POSBack();
+                    cw = new POSBack();
                     cw.BackText = "正在保存上次断网后的数据，请稍侯...";
                     cw.Show();
                     Application.DoEvents();
 
-                    SaveDS.ReadXml("SaveData.xml", System.Data.XmlReadMode.ReadSchema);
+                    SaveDS.ReadXml(Application.StartupPath + "\\SaveData.xml", System.Data.XmlReadMode.ReadSchema);
                     if (SaveDS.Tables[base.MainTableName].Rows.Count > 0)
                     {
                         base.RemoveAllTableRowEvents();
@@ -410,19 +411,22 @@ namespace Business.BusinessPOS
 
                         ClearRecords();
                         base.AddAllTableRowEvents();
-                        cw.Close();
                     }
+                    cw.Close();
                 }
                 else
-                    SaveDS.ReadXmlSchema("POS.xsd");
+                    SaveDS.ReadXmlSchema(Application.StartupPath + "\\POS.xsd");
             }
-            catch { }
+            catch
+            {
+                if (cw != null) cw.Close();
+            }
         }
         private string GetSaveDSSheetID()
         {
             if (!SaveDS.Tables.Contains(base.MainTableName))
             {
-                SaveDS.ReadXmlSchema("POS.xsd");
+                SaveDS.ReadXmlSchema(Application.StartupPath + "\\POS.xsd");
                 return "1";
             }
             if (SaveDS.Tables[base.MainTableName].Rows.Count == 0) return "1";

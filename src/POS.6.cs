@@ -272,6 +272,7 @@ namespace Business.BusinessPOS
       ArrayList colsArray=new ArrayList();
       for(int i=0;i<cols.Length;i++)
         colsArray.Add(cols[i]);
+      iStorehouseSheetCount=0;
       GroupSheet(TableName,drs,colsArray,0,dt.Rows.Count-1);
 
       // 校正分部编号
@@ -334,6 +335,11 @@ namespace Business.BusinessPOS
       {
         if((i+1>iRowEnd)||(i+1>(drs.Length-1)))
         {
+          if(sCols.Count>0)
+          {
+            PrintGroupSheet(sTableName,drs,(ArrayList)sCols.Clone(),iStart,i,sFileName);
+            break;
+          }
           iCount++;
           string sPrintID=iCount.ToString();
           if(DataSet.Tables[MainTableName].Columns.Contains("PrintID"))
@@ -349,7 +355,7 @@ namespace Business.BusinessPOS
         if(sID!=sPreValue)
         {
           if(sCols.Count>0)
-            PrintGroupSheet(sTableName,drs,sCols,iStart,i,sFileName);
+            PrintGroupSheet(sTableName,drs,(ArrayList)sCols.Clone(),iStart,i,sFileName);
           else
           {
             iCount++;
@@ -399,7 +405,6 @@ namespace Business.BusinessPOS
 
       string sPreValue;
       int iStart=iRowBegin;
-      int iCount=0;
       iPaginationCount=GetPOSOptionInt("Pagination",1);
       if(iPaginationCount==0)
         iPaginationCount=1;
@@ -411,8 +416,13 @@ namespace Business.BusinessPOS
       {
         if((i+1>iRowEnd)||(i+1>(drs.Length-1)))
         {
-          iCount++;
-          string sStorehouseSheetID=iCount.ToString();
+          if(sCols.Count>0)
+          {
+            GroupSheet(sTableName,drs,(ArrayList)sCols.Clone(),iStart,i);
+            break;
+          }
+          iStorehouseSheetCount++;
+          string sStorehouseSheetID=iStorehouseSheetCount.ToString();
           AddStorehouseSheetID(sTableName,drs,iStart,i,sStorehouseSheetID);
           break;
         }
@@ -424,11 +434,11 @@ namespace Business.BusinessPOS
         if(sID!=sPreValue)
         {
           if(sCols.Count>0)
-            GroupSheet(sTableName,drs,sCols,iStart,i);
+            GroupSheet(sTableName,drs,(ArrayList)sCols.Clone(),iStart,i);
           else
           {
-            iCount++;
-            string sStorehouseSheetID=iCount.ToString();
+            iStorehouseSheetCount++;
+            string sStorehouseSheetID=iStorehouseSheetCount.ToString();
             AddStorehouseSheetID(sTableName,drs,iStart,i,sStorehouseSheetID);		
           }
           if(drs[i+1][sCol]==null)
@@ -574,6 +584,7 @@ namespace Business.BusinessPOS
             if(sFields.Length!=4) 
             {
               MessageBox.Show("打印格式化文件定义错误，请重新修改格式化文件ProductFormat.txt","提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
+              objFile.Close();
               return false;
             }
             if(sFields[1].Trim().ToUpper()=="SPACE")
@@ -623,6 +634,7 @@ namespace Business.BusinessPOS
         Ps.StartInfo.WindowStyle=ProcessWindowStyle.Hidden;//创建无窗口的进程
         Ps.Start();//启动进程
         Ps.WaitForExit( 1000 * 5);//等待所启动进程完成来等待指定的毫秒数，或直到发生异常
+        Ps.Close();
         return true;
       }
       catch 

@@ -545,9 +545,10 @@ namespace Business.BusinessPOS
 					DataSet.Tables[strChildTableName].Rows[0].EndEdit();
 				}
 			}
-			catch
+			catch (Exception Err)
 			{
 				ClearRecords();
+				MessageBox.Show(Err.Message, "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
 			}
 			tBProductCode.Text = "";
 			tBProductCode.Refresh();

@@ -458,6 +458,7 @@ namespace Business.BusinessPOS
 		private Panel panelOutSheet;
 		private int iPaginationCount;
 		private int iPartID;
+		private int iStorehouseSheetCount;	//SheetGroup 分段时的小票号
 		private int iTotalPageCount;
 		private bool bNewSheet;
 		private bool bReturnOutSheet;		//是否处方退药

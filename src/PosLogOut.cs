@@ -75,8 +75,8 @@ namespace Business.BusinessPOS
 				"交班报告", "班次:" + User.RunID, "收款员:" + User.Name, "时间:" + DateTime.Now,
 				"上班留存:" + prevAmount.ToString("0.00"), "本班销售:" + amount.ToString("0.00"),
 				"交班现金:" + resAmount.ToString("0.00"), "--------------------------------", "", "" }, Encoding.Default);
-			Process print = Process.Start(Path.Combine(Application.StartupPath, "Print.bat"));
-			print.WaitForExit(5000);
+			using (Process print = Process.Start(Path.Combine(Application.StartupPath, "Print.bat")))
+				print.WaitForExit(5000);
 		}
 	}
 }

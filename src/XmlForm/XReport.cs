@@ -53,8 +53,8 @@ namespace XmlForm.XReport
 				Report.TotalPageCurrent++;
 			}
 			File.WriteAllText(Path.Combine(Application.StartupPath, "PrintBill.txt"), text.ToString(), Encoding.Default);
-			Process print = Process.Start(Path.Combine(Application.StartupPath, "Print.bat"));
-			print.WaitForExit(5000);
+			using (Process print = Process.Start(Path.Combine(Application.StartupPath, "Print.bat")))
+				print.WaitForExit(5000);
 		}
 
 		private static string Fill(string format, DataRow row, int page, int pages)

@@ -48,6 +48,30 @@ namespace POS.Tests
 		}
 
 		[Fact]
+		public void Grouping_by_storehouse_and_location_gives_each_of_them_its_own_receipt()
+		{
+			string printer = Path.Combine(Till.Dir, "Printer.txt");
+			File.Delete(printer);
+			using (Dialogs dialogs = new Dialogs())
+			using (Business.BusinessPOS.POS pos = Till.Open(dialogs, "Print", true, "PrintCustom", true, "PrintInOnePage", true, "PrintGroupStorehouse", true, "PrintGroupLocation", true))
+			{
+				XmlForm.DataAccessProxy.DataAccess da = new XmlForm.DataAccessProxy.DataAccess();
+				da.ExecSQL("Business", "Update StorehouseBalance Set StorehouseID = '02' Where ProductID In ('1003', '1004')");
+				da.ExecSQL("Business", "Update Product Set Location = 'A' Where ProductID In ('1002', '1003')");
+				da.ExecSQL("Business", "Update Product Set Location = 'B' Where ProductID = '1004'");
+				Till.Key(pos, Keys.F1);
+				Till.Type(pos, "1002");
+				Till.Type(pos, "1003");
+				Till.Type(pos, "1004");
+				string sheetID = (string)pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"];
+				PayCash(dialogs, "10");
+				Till.Key(pos, Keys.F11);
+				Assert.Contains("销售单: " + sheetID + " 保存成功，金额: 9.00，共 3 张单据", dialogs.Messages);
+			}
+			Assert.Matches("(?s)第 1/3 张.*雪碧.*第 2/3 张.*矿泉水.*第 3/3 张.*方便面", File.ReadAllText(printer));
+		}
+
+		[Fact]
 		public void Custom_print_fills_the_template_page_by_page_and_a_posted_sheet_is_reprinted_but_not_posted_again()
 		{
 			string printer = Path.Combine(Till.Dir, "Printer.txt");

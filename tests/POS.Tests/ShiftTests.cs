@@ -82,7 +82,9 @@ namespace POS.Tests
 				Till.Key(pos, Keys.F1);
 				Till.Type(pos, "1003");
 				Till.Type(pos, "1004");
+				Environment.CurrentDirectory = Path.GetTempPath();
 				Dialogs.Call(pos, "SaveDataToXML");
+				Environment.CurrentDirectory = Till.Dir;
 			}
 			Assert.True(File.Exists(Path.Combine(Till.Dir, "SaveData.xml")));
 			new DataAccess().ExecSQL("Business", "Delete From OutSheet");

@@ -16,6 +16,18 @@ namespace POS.Tests
 			});
 		}
 
+		/// <summary>A new sheet of the products, paid in cash with F11; returns its number</summary>
+		private static string Sell(Business.BusinessPOS.POS pos, Dialogs dialogs, string cash, params string[] codes)
+		{
+			Till.Key(pos, Keys.F1);
+			foreach (string code in codes)
+				Till.Type(pos, code);
+			string sheetID = (string)pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"];
+			PayCash(dialogs, cash);
+			Till.Key(pos, Keys.F11);
+			return sheetID;
+		}
+
 		[Fact]
 		public void Cash_checkout_posts_the_sheet_prints_the_receipt_and_opens_a_new_one()
 		{
@@ -59,13 +71,7 @@ namespace POS.Tests
 				da.ExecSQL("Business", "Update StorehouseBalance Set StorehouseID = '02' Where ProductID In ('1003', '1004')");
 				da.ExecSQL("Business", "Update Product Set Location = 'A' Where ProductID In ('1002', '1003')");
 				da.ExecSQL("Business", "Update Product Set Location = 'B' Where ProductID = '1004'");
-				Till.Key(pos, Keys.F1);
-				Till.Type(pos, "1002");
-				Till.Type(pos, "1003");
-				Till.Type(pos, "1004");
-				string sheetID = (string)pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"];
-				PayCash(dialogs, "10");
-				Till.Key(pos, Keys.F11);
+				string sheetID = Sell(pos, dialogs, "10", "1002", "1003", "1004");
 				Assert.Contains("销售单: " + sheetID + " 保存成功，金额: 9.00，共 3 张单据", dialogs.Messages);
 			}
 			Assert.Matches("(?s)第 1/3 张.*雪碧.*第 2/3 张.*矿泉水.*第 3/3 张.*方便面", File.ReadAllText(printer));
@@ -79,12 +85,7 @@ namespace POS.Tests
 			using (Dialogs dialogs = new Dialogs())
 			using (Business.BusinessPOS.POS pos = Till.Open(dialogs, "Print", true, "PrintCustom", true, "PrintGroupStorehouse", true, "Pagination", 1))
 			{
-				Till.Key(pos, Keys.F1);
-				Till.Type(pos, "1002");
-				Till.Type(pos, "1004");
-				string sheetID = (string)pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"];
-				PayCash(dialogs, "7.50");
-				Till.Key(pos, Keys.F11);
+				string sheetID = Sell(pos, dialogs, "7.50", "1002", "1004");
 				Assert.Contains("销售单: " + sheetID + " 保存成功，金额: 7.50，共 2 张单据", dialogs.Messages);
 				string receipt = File.ReadAllText(printer);
 				Assert.Matches("(?s)第 1/2 张.*雪碧.*实收:\\s+7\\.50.*第 2/2 张.*方便面", receipt);

@@ -206,10 +206,10 @@ namespace Business.BusinessPOS
 		private void Save()
 		{
 			
-			bool f = false;
+			bool loggedIn = false;
 			try
 			{
-				f=Login();
+				loggedIn=Login();
 			}
 			catch(System.Net.Sockets.SocketException ex1)
 			{
@@ -229,7 +229,7 @@ namespace Business.BusinessPOS
 				this.DialogResult = DialogResult.OK;
 				return;
 			}
-			if(f==false)return;
+			if(loggedIn==false)return;
 
 			String host;
 			host=System.Net.Dns.GetHostName();
@@ -251,14 +251,14 @@ namespace Business.BusinessPOS
 				User.DataBaseName = this.DataBaseName;
 				User.DataBaseRemark = U.GetDatabaseRemark(this.DataBaseName);
 
-				object obj = da.GetDBFieldValue(this.DataBaseName,"select top 1 DomainName from Version");
-				if(obj == null)
+				object objDomainName = da.GetDBFieldValue(this.DataBaseName,"select top 1 DomainName from Version");
+				if(objDomainName == null)
 				{
 					MessageBox.Show("取域名错误，系统登录失败");
 					this.DialogResult = DialogResult.Cancel;
 					return;
 				}
-				Domain.Name = obj.ToString();
+				Domain.Name = objDomainName.ToString();
 
 				// 检查是否在其他前台已登录
 				if(POSOption.GetPOSOptionBool(POS.OptionDS, "DisplayID", true))
@@ -266,18 +266,18 @@ namespace Business.BusinessPOS
 					//
 					//检查是否在其它前台已登录
 					//
-					object objHour = da.GetDBFieldValue(this.DataBaseName,"select Count(*) from PosLog Where Computer <> '" + SqlEscape(User.HostName) + "' And IsSum = 0 And UserCode = '" + SqlEscape(User.Code) + "'");
-					if(Convert.ToInt32(objHour) !=0)
+					object objOtherComputer = da.GetDBFieldValue(this.DataBaseName,"select Count(*) from PosLog Where Computer <> '" + SqlEscape(User.HostName) + "' And IsSum = 0 And UserCode = '" + SqlEscape(User.Code) + "'");
+					if(Convert.ToInt32(objOtherComputer) !=0)
 					{
-						objHour = da.GetDBFieldValue(this.DataBaseName,"select Computer from PosLog Where Computer <> '" + SqlEscape(User.HostName) + "' And IsSum = 0 And UserCode = '" + SqlEscape(User.Code) + "'");
+						objOtherComputer = da.GetDBFieldValue(this.DataBaseName,"select Computer from PosLog Where Computer <> '" + SqlEscape(User.HostName) + "' And IsSum = 0 And UserCode = '" + SqlEscape(User.Code) + "'");
 
 						
-						MessageBox.Show("您在前台：" + objHour.ToString() + "的班次还没有交接，请先进行交接班操作，然后登录");
+						MessageBox.Show("您在前台：" + objOtherComputer.ToString() + "的班次还没有交接，请先进行交接班操作，然后登录");
 						return;
 					}
 					else
 					{
-						string strMainCode = obj.ToString() + User.DDate.ToString("yyyyMMdd") + "-" + User.HostName + "-";
+						string strMainCode = objDomainName.ToString() + User.DDate.ToString("yyyyMMdd") + "-" + User.HostName + "-";
 						string strNewCode = this.GetNewRunID(strMainCode,this.DataBaseName);
 						if(strNewCode == null || strNewCode == "") 
 						{
@@ -300,7 +300,7 @@ namespace Business.BusinessPOS
 							if(objLastRunID == null || objLastRunID.GetType() == typeof(System.DBNull))
 							{
 								strInsert = "INSERT INTO PosLog(DomainName,Computer,RunID,IsSum,UserCode,UserName,PrevAmount)"
-									+ "VALUES('" + SqlEscape(obj.ToString()) + "', '" + SqlEscape(User.HostName) + "', '"
+									+ "VALUES('" + SqlEscape(objDomainName.ToString()) + "', '" + SqlEscape(User.HostName) + "', '"
 									+ SqlEscape(strNewCode) + "','0','"
 									+ SqlEscape(User.Code) + "','" + SqlEscape(User.Name) + "',0)";
 							}
@@ -309,7 +309,7 @@ namespace Business.BusinessPOS
 								//取上一班次的剩余现金
 								object objPrevAmount = da.GetDBFieldValue(this.DataBaseName,"Select ResAmount From PosLog Where RunID = '" + SqlEscape(objLastRunID.ToString()) + "'");
 								strInsert = "INSERT INTO PosLog(DomainName,Computer,RunID,IsSum,UserCode,UserName,PrevAmount)"
-									+ "VALUES('" + SqlEscape(obj.ToString()) + "', '" + SqlEscape(User.HostName) + "', '"
+									+ "VALUES('" + SqlEscape(objDomainName.ToString()) + "', '" + SqlEscape(User.HostName) + "', '"
 									+ SqlEscape(strNewCode) + "','0','"
 									+ SqlEscape(User.Code) + "','" + SqlEscape(User.Name) + "'," + objPrevAmount.ToString() + ")";
 							}
@@ -444,9 +444,9 @@ namespace Business.BusinessPOS
 		}
 
 
-		private void SetSingleDir(string sVersion)
+		private void SetSingleDir(string sValueName)
 		{
-			if(sVersion == "" || sVersion == null)return;
+			if(sValueName == "" || sValueName == null)return;
 			try
 			{
 				
@@ -459,10 +459,10 @@ namespace Business.BusinessPOS
 					return;
 				string strValue = FileBrowser.FilePath;
 				
-				RegistryKey 计算机中的软件 = Microsoft.Win32.Registry.LocalMachine 
+				RegistryKey regkey = Microsoft.Win32.Registry.LocalMachine 
 				   .CreateSubKey("SOFTWARE\\Business");				 
-				 计算机中的软件.SetValue(sVersion,strValue);
-				 计算机中的软件.Close();
+				 regkey.SetValue(sValueName,strValue);
+				 regkey.Close();
 						
 			}
 			catch{}

@@ -290,7 +290,7 @@ namespace Business.BusinessPOS
 			try
 			{
 				XmlForm.DataAccessProxy.DataAccess DAP = new XmlForm.DataAccessProxy.DataAccess();
-				DAP.ExecSQL(User.DataBaseName, "Update PosLog Set LogOutTime = '" + Convert.ToString(User.Date).Replace("'", "''") + "' Where RunID = '" + Convert.ToString(User.RunID).Replace("'", "''") + "'");
+				DAP.ExecSQL(User.DataBaseName, "Update PosLog Set LogOutTime = '" + User.Date.Replace("'", "''") + "' Where RunID = '" + User.RunID.Replace("'", "''") + "'");
 
 				XmlForm.DataAccessProxy.User U = new XmlForm.DataAccessProxy.User();
 				return U.ServerLogout(User.HostName);
@@ -328,10 +328,9 @@ namespace Business.BusinessPOS
 			sr.Close() ;
 			if(obj!=null)
 			{
-				string st=obj.ToString();
 				// Only the text before the first comma is used; for example, "medicine,x" gives
 				// "medicine".
-				string[]arr=st.Split(',');
+				string[]arr=obj.ToString().Split(',');
 				if(arr.Length>0)
 					return arr[0].Trim();
 				else
@@ -349,9 +348,9 @@ namespace Business.BusinessPOS
 		/// leaves the registry unchanged, and any error, such as missing write rights, is
 		/// swallowed.
 		/// </summary>
-		private void SetSingleDir(string sVersion)
+		private void SetSingleDir(string sValueName)
 		{
-			if (sVersion == "" || sVersion == null)
+			if (sValueName == "" || sValueName == null)
 				return;
 			try
 			{
@@ -364,7 +363,7 @@ namespace Business.BusinessPOS
 					return;
 				string strpath=FileBrowser.FilePath;
 				RegistryKey regkey =Registry.LocalMachine.OpenSubKey("SOFTWARE\\Business",true) ;	
-				regkey.SetValue(sVersion,strpath);
+				regkey.SetValue(sValueName,strpath);
 				regkey.Close();
 				
 			}

@@ -58,7 +58,7 @@ namespace Business.BusinessPOS
 		private System.Windows.Forms.CheckBox checkBoxAllowElec;
 		private System.Windows.Forms.Label label15;
 		private System.Windows.Forms.GroupBox groupBox1;
-		private System.Windows.Forms.CheckBox checkBoxAllowMinPrice;
+		private System.Windows.Forms.CheckBox checkBoxDispartDisplay;
 		private System.Windows.Forms.CheckBox checkBoxDisplayNegative;
 		private System.Windows.Forms.CheckBox checkBoxDisplayID;
 		private System.Windows.Forms.CheckBox checkBoxSelectPrice;
@@ -187,7 +187,7 @@ namespace Business.BusinessPOS
             this.label16 = new System.Windows.Forms.Label();
             this.NewCustomer = new System.Windows.Forms.CheckBox();
             this.label2 = new System.Windows.Forms.Label();
-            this.checkBoxAllowMinPrice = new System.Windows.Forms.CheckBox();
+            this.checkBoxDispartDisplay = new System.Windows.Forms.CheckBox();
             this.checkBoxProductRepeatAlarm = new System.Windows.Forms.CheckBox();
             this.checkBoxDisplayNegative = new System.Windows.Forms.CheckBox();
             this.checkBoxDisplayID = new System.Windows.Forms.CheckBox();
@@ -692,7 +692,7 @@ namespace Business.BusinessPOS
             this.tabPageOther.Controls.Add(this.label16);
             this.tabPageOther.Controls.Add(this.NewCustomer);
             this.tabPageOther.Controls.Add(this.label2);
-            this.tabPageOther.Controls.Add(this.checkBoxAllowMinPrice);
+            this.tabPageOther.Controls.Add(this.checkBoxDispartDisplay);
             this.tabPageOther.Controls.Add(this.checkBoxProductRepeatAlarm);
             this.tabPageOther.Controls.Add(this.checkBoxDisplayNegative);
             this.tabPageOther.Controls.Add(this.checkBoxDisplayID);
@@ -736,13 +736,13 @@ namespace Business.BusinessPOS
             this.label2.Text = "折扣部分限度：";
             this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             // 
-            // checkBoxAllowMinPrice
+            // checkBoxDispartDisplay
             // 
-            this.checkBoxAllowMinPrice.Location = new System.Drawing.Point(72, 24);
-            this.checkBoxAllowMinPrice.Name = "checkBoxAllowMinPrice";
-            this.checkBoxAllowMinPrice.Size = new System.Drawing.Size(168, 24);
-            this.checkBoxAllowMinPrice.TabIndex = 26;
-            this.checkBoxAllowMinPrice.Text = "    分屏显示查询资料";
+            this.checkBoxDispartDisplay.Location = new System.Drawing.Point(72, 24);
+            this.checkBoxDispartDisplay.Name = "checkBoxDispartDisplay";
+            this.checkBoxDispartDisplay.Size = new System.Drawing.Size(168, 24);
+            this.checkBoxDispartDisplay.TabIndex = 26;
+            this.checkBoxDispartDisplay.Text = "    分屏显示查询资料";
             // 
             // checkBoxProductRepeatAlarm
             // 
@@ -932,7 +932,7 @@ namespace Business.BusinessPOS
 		/// </summary>
 		private void checkAllowDiscount_CheckedChanged(object sender, System.EventArgs e)
 		{
-            ChangeAllowHungSheet(checkAllowDiscount.Checked);
+            ChangeAllowDiscountEnable(checkAllowDiscount.Checked);
 		}
 		/// <summary>
 		/// 是否允许使用电子称
@@ -973,7 +973,7 @@ namespace Business.BusinessPOS
 		/// 改变激活状态
 		/// </summary>
 		/// <param name="check"></param>
-		private void ChangeAllowHungSheet(bool check)
+		private void ChangeAllowDiscountEnable(bool check)
 		{
             iTBDiscount.Enabled = check;
 		}
@@ -1030,9 +1030,7 @@ namespace Business.BusinessPOS
 		    {
 		        XmlForm.DataAccessProxy.User user = new XmlForm.DataAccessProxy.User();
 		        ArrayList DBNameList = user.GetDatabaseNameList();
-		        int DBNameCount = DBNameList.Count;
-
-		        if (DBNameCount > 0)
+		        if (DBNameList.Count > 0)
 		        {
 		            SelectedDataBaseName DBN = new SelectedDataBaseName(DBNameList, "");
 		            DialogResult result = DBN.ShowDialog();
@@ -1390,14 +1388,12 @@ namespace Business.BusinessPOS
             object result = null;
             //设置账套号表头开始
 
-            string StorehouseIDArr;
             this.tBAccountName.Text = GetPOSOptionString(newDS, "DataBaseName", "Business");
             this.StorehouseID.Text = GetPOSOptionString(newDS, "StorehouseID", "");
-            StorehouseIDArr = this.StorehouseID.Text;
-            string[] StorehouseIDTMP = StorehouseIDArr.Split(',');
+            string[] storehouseIDs = this.StorehouseID.Text.Split(',');
             if (this.tBAccountName.Text.Length != 0)
             {
-                foreach (string itemid in StorehouseIDTMP)
+                foreach (string itemid in storehouseIDs)
                 {
                     result = da.GetDBFieldValue(Sys.User.DataBaseName, "Select Name From [" + this.tBAccountName.Text.Replace("]", "]]") + "]..Storehouse Where StorehouseID = '" + itemid.TrimStart('\'').TrimEnd('\'').Replace("'", "''") + "'");
                     if (result == null)
@@ -1464,8 +1460,8 @@ namespace Business.BusinessPOS
             this.cBPrintEmployee.Checked = GetPOSOptionBool(newDS, "PrintEmployee", false);
             this.cBPrintRePrint.Checked = GetPOSOptionBool(newDS, "RePrint", true);
             //单头单尾
-            this.richTextBoxTitle.Text = GetPOSOptionString(newDS, "Title", "").ToString();
-            this.richTextBoxTrail.Text = GetPOSOptionString(newDS, "Trail", "").ToString();
+            this.richTextBoxTitle.Text = GetPOSOptionString(newDS, "Title", "");
+            this.richTextBoxTrail.Text = GetPOSOptionString(newDS, "Trail", "");
             cBPrintEmployee.Enabled = !cBPrintCustom.Checked;
             cBPrintStorehouse.Enabled = !cBPrintCustom.Checked;
             richTextBoxTitle.Enabled = !cBPrintCustom.Checked;
@@ -1488,7 +1484,7 @@ namespace Business.BusinessPOS
             this.iTBElecMoneyBegin.Text = GetPOSOptionString(newDS, "ElecMoneyBegin", "9");
             this.iTBElecMoneyEnd.Text = GetPOSOptionString(newDS, "ElecMoneyEnd", "13");
 
-            this.checkBoxAllowMinPrice.Checked = GetPOSOptionBool(newDS, "DispartDisplay", false);
+            this.checkBoxDispartDisplay.Checked = GetPOSOptionBool(newDS, "DispartDisplay", false);
             this.checkBoxProductRepeatAlarm.Checked = GetPOSOptionBool(newDS, "ProductRepeatAlarm", true);
             this.checkBoxDisplayID.Checked = GetPOSOptionBool(newDS, "DisplayID", false);
             this.checkBoxDisplayNegative.Checked = GetPOSOptionBool(newDS, "DisplayNegative", false);
@@ -1500,7 +1496,7 @@ namespace Business.BusinessPOS
             this.NewLeaguer.Checked = GetPOSOptionBool(newDS, "NewLeaguer", true);
 
             this.checkAllowDiscount.Checked = GetPOSOptionBool(newDS, "AllowDiscount", true);
-            ChangeAllowHungSheet(checkAllowDiscount.Checked);
+            ChangeAllowDiscountEnable(checkAllowDiscount.Checked);
             this.checkBoxEndReport.Checked = GetPOSOptionBool(newDS, "EndReport", true);
             this.checkAutoIsAcc.Checked = GetPOSOptionBool(newDS, "AutoIsAcc", true);
 
@@ -1640,7 +1636,7 @@ namespace Business.BusinessPOS
                     return false;
                 }
             }
-            if (!SetPOSOptionBool("DispartDisplay", this.checkBoxAllowMinPrice.Checked, 1, "分屏显示查询资料"))
+            if (!SetPOSOptionBool("DispartDisplay", this.checkBoxDispartDisplay.Checked, 1, "分屏显示查询资料"))
             {
                 return false;
             }

@@ -23,7 +23,7 @@ namespace Business.BusinessPOS
     public class SelectStorehouse : System.Windows.Forms.Form
     {
         C1.Win.C1TrueDBGrid.C1TrueDBGrid tdb = new C1.Win.C1TrueDBGrid.C1TrueDBGrid();
-        DataSet dsBatNo = null;
+        DataSet dsStorehouse = null;
         DataAccess da = new DataAccess();
         /// <summary>
         /// Static, so the result outlives the form and is shared by every instance. Opening a new
@@ -50,15 +50,15 @@ namespace Business.BusinessPOS
                 CreateDBGrid();
                 // The query leaves out rows whose StorehouseID is '%'.
                 string sSQL = "select StorehouseID,Name from Storehouse Where StorehouseID <> '%'";
-                dsBatNo = da.DataSetLoad(User.HostName, "Storehouse", sSQL);
+                dsStorehouse = da.DataSetLoad(User.HostName, "Storehouse", sSQL);
 
 
                 // If the table is missing or empty, the grid stays unbound and shows only empty
                 // rows.
-                if (!dsBatNo.Tables.Contains("Storehouse")) return;
-                if (dsBatNo.Tables["Storehouse"].Rows.Count == 0) return;
+                if (!dsStorehouse.Tables.Contains("Storehouse")) return;
+                if (dsStorehouse.Tables["Storehouse"].Rows.Count == 0) return;
 
-                tdb.DataSource = dsBatNo;
+                tdb.DataSource = dsStorehouse;
                 tdb.DataMember = "Storehouse";
 
                 // Columns are set by position, so this relies on the query's order: StorehouseID
@@ -137,10 +137,10 @@ namespace Business.BusinessPOS
             tdb.AllowColMove = false;
 
             tdb.BackColor = Color.White;
-            tdb.KeyDown += new System.Windows.Forms.KeyEventHandler(SelectedBatNo);
+            tdb.KeyDown += new System.Windows.Forms.KeyEventHandler(SelectedStorehouse);
             this.Controls.Add(tdb);
         }
-        private void SelectedBatNo(object sender, System.Windows.Forms.KeyEventArgs e)
+        private void SelectedStorehouse(object sender, System.Windows.Forms.KeyEventArgs e)
         {
             try
             {

@@ -30,10 +30,9 @@ namespace Business.Sys
 		{
 			if (IsSys)
 				return true;
-			object o = new DataAccess().GetDBFieldValue(DataBaseName,
+			return Convert.ToInt32(new DataAccess().GetDBFieldValue(DataBaseName,
 				"Select Count(*) From UserRight Where UserID = @UserID And SheetName = @SheetName And RightName = @RightName",
-				"@UserID", Id, "@SheetName", sheetName, "@RightName", right);
-			return Convert.ToInt32(o) > 0;
+				"@UserID", Id, "@SheetName", sheetName, "@RightName", right)) > 0;
 		}
 	}
 

@@ -289,7 +289,7 @@ int Settle(char *tradeNO, int settleKind, char *billNO, char *badBillNO, char *o
 int MonthCostStat(int opeType, char *yearMonth, char *opeName, char *orgCode, char *orgName, char *bankName,
 	char *bankAccNO, int *tradeTimes, double *amount, double *icCardPay, double *cashPay, char *staterName, char *statDate)
 {
-	char raw[IN_MAX], ym[IN_MAX], ope[IN_MAX], v[OUT_STAT], line[512], f1[IN_MAX];
+	char raw[IN_MAX], ym[IN_MAX], ope[IN_MAX], v[OUT_STAT], line[512], cell[IN_MAX];
 	int i, j, times = 0;
 	double amt = 0, card = 0, cash = 0;
 	time_t now = time(NULL);
@@ -312,12 +312,12 @@ int MonthCostStat(int opeType, char *yearMonth, char *opeName, char *orgCode, ch
 	f = fopen(TRADES, "r");
 	if (f) {
 		while (fgets(line, sizeof line, f)) {
-			field(line, 1, f1, sizeof f1);
-			if (strcmp(f1, ym) != 0) continue;
+			field(line, 1, cell, sizeof cell);
+			if (strcmp(cell, ym) != 0) continue;
 			times++;
-			field(line, 4, f1, sizeof f1); amt += atof(f1);
-			field(line, 5, f1, sizeof f1); card += atof(f1);
-			field(line, 6, f1, sizeof f1); cash += atof(f1);
+			field(line, 4, cell, sizeof cell); amt += atof(cell);
+			field(line, 5, cell, sizeof cell); card += atof(cell);
+			field(line, 6, cell, sizeof cell); cash += atof(cell);
 		}
 		fclose(f);
 	}

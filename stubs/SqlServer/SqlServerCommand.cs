@@ -123,8 +123,7 @@ namespace SqlServer
                 for (int i = 0; i < statements.Count - 1; i++)
                     using (var c = TSql.Command(Conn, Tx, statements[i], lits, ParameterValue)) c.ExecuteNonQuery();
                 cmd = TSql.Command(Conn, Tx, statements[statements.Count - 1], lits, ParameterValue);
-                var reader = cmd.ExecuteReader();
-                return new SqlServerDataReader(cmd, reader,
+                return new SqlServerDataReader(cmd, cmd.ExecuteReader(),
                     (behavior & CommandBehavior.CloseConnection) != 0 ? connection : null);
             }
             catch (SqliteException e)

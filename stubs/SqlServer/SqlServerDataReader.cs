@@ -26,7 +26,7 @@ namespace SqlServer
         readonly int[] scales;
         readonly string[] typeNames;
         readonly Type[] types;
-        readonly bool firstRow;
+        readonly bool hasFirstRow;
         bool beforeFirst = true, closed;
 
         internal SqlServerDataReader(SqliteCommand command, SqliteDataReader reader, SqlServerConnection closeConnection)
@@ -40,7 +40,7 @@ namespace SqlServer
             typeNames = new string[n];
             types = new Type[n];
             for (int i = 0; i < n; i++) Declared(i);
-            try { firstRow = reader.Read(); }
+            try { hasFirstRow = reader.Read(); }
             catch (SqliteException e) { throw TSql.Error(e); }
             for (int i = 0; i < n; i++) types[i] = TypeOf(i);
         }
@@ -92,7 +92,7 @@ namespace SqlServer
                 case Kind.String: return typeof(string);
                 case Kind.Bytes: return typeof(byte[]);
             }
-            if (!firstRow) return typeof(object);
+            if (!hasFirstRow) return typeof(object);
             object v = GetValue(i);
             return v is DBNull ? typeof(object) : v.GetType();
         }
@@ -156,14 +156,14 @@ namespace SqlServer
 
         public override bool Read()
         {
-            if (beforeFirst) { beforeFirst = false; return firstRow; }
+            if (beforeFirst) { beforeFirst = false; return hasFirstRow; }
             try { return reader.Read(); }
             catch (SqliteException e) { throw TSql.Error(e); }
         }
 
         public override int FieldCount { get { return kinds.Length; } }
         public override int VisibleFieldCount { get { return kinds.Length; } }
-        public override bool HasRows { get { return firstRow; } }
+        public override bool HasRows { get { return hasFirstRow; } }
         public override bool IsClosed { get { return closed; } }
         public override int RecordsAffected { get { return reader.RecordsAffected; } }
         public override int Depth { get { return 0; } }

@@ -180,7 +180,7 @@ namespace SqlServer
                 return "[" + db.Replace("]", "]]") + "].";
             });
             // functions
-            s = Call(s, "CONVERT", a => ConvertTo(a));
+            s = Call(s, "CONVERT", ConvertTo);
             s = Call(s, "LEN", a => "length(rtrim(" + a[0] + "))");
             s = Call(s, "LEFT", a => "substr(" + a[0] + ", 1, " + a[1] + ")");
             s = Call(s, "RIGHT", a => "substr(" + a[0] + ", -(" + a[1] + "), " + a[1] + ")");

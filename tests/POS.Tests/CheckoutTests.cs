@@ -98,7 +98,7 @@ namespace POS.Tests
 				Till.Type(pos, "", Keys.Control | Keys.P);
 				Assert.Equal(2, Till.Db("Select PrintCount From OutSheet Where SheetID = '" + sheetID + "'"));
 			}
-			Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(Path.Combine(Till.Dir, "Printer.txt")), "方便面").Count);
+			Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(printer), "方便面").Count);
 		}
 	}
 }

@@ -10,7 +10,7 @@ namespace POS.Tests
 	/// <summary>Retrieving, returning, holding, deleting and re-dating sheets</summary>
 	public class SheetFileTests
 	{
-		private static string Sheet(Business.BusinessPOS.POS pos)
+		private static string SheetID(Business.BusinessPOS.POS pos)
 		{
 			return (string)pos.DataSet.Tables["OutSheet"].Rows[0]["SheetID"];
 		}
@@ -22,7 +22,7 @@ namespace POS.Tests
 				Till.Key(pos, Keys.F1);
 			foreach (string code in codes)
 				Till.Type(pos, code);
-			string sheetID = Sheet(pos);
+			string sheetID = SheetID(pos);
 			dialogs.On<Business.BusinessPOS.Save>(form => Dialogs.Call(form, "OK_Click", form, EventArgs.Empty));
 			Till.Key(pos, Keys.F11);
 			return sheetID;
@@ -37,13 +37,13 @@ namespace POS.Tests
 				Till.Key(pos, Keys.F1);
 				Till.Type(pos, "1002");
 				Till.Type(pos, "1004");
-				string held = Sheet(pos);
+				string held = SheetID(pos);
 				Till.Key(pos, Keys.Control | Keys.K);
 				Till.Key(pos, Keys.Control | Keys.D);
 				Till.Type(pos, held + "-2", Keys.Control | Keys.F);
 				Till.Type(pos, "BJ404", Keys.Control | Keys.F);
 				Till.Type(pos, held, Keys.Control | Keys.F);
-				Assert.Equal(held, Sheet(pos));
+				Assert.Equal(held, SheetID(pos));
 				Assert.Equal(2, pos.DataSet.Tables["OutSheetDetail"].Rows.Count);
 				Assert.Equal(3m, pos.DataSet.Tables["OutSheetDetail"].Rows[0]["UnitPrice"]);
 				Assert.Equal(4.5m, pos.DataSet.Tables["OutSheetDetail"].Rows[1]["UnitPrice"]);
@@ -72,9 +72,9 @@ namespace POS.Tests
 				Till.Key(pos, Keys.Control | Keys.D);
 				Till.Type(pos, sold, Keys.Control | Keys.R);
 				DataRow red = pos.DataSet.Tables["OutSheet"].Rows[0];
-				Assert.Equal(new object[] { true, sold, 2 }, new[] { red["IsRed"], red["OutSheetID"], (object)pos.DataSet.Tables["OutSheetDetail"].Rows.Count });
+				Assert.Equal(new object[] { true, sold, 2 }, new[] { red["IsRed"], red["OutSheetID"], pos.DataSet.Tables["OutSheetDetail"].Rows.Count });
 				Assert.Equal(sold, pos.DataSet.Tables["OutSheetDetail"].Rows[0]["OutSheetID"]);
-				string redID = Sheet(pos);
+				string redID = SheetID(pos);
 				Till.Key(pos, Keys.F11);
 				Assert.Equal(true, Till.Db("Select IsAcc From OutSheet Where SheetID = '" + redID + "' And IsRed = 1"));
 				Assert.Equal(120m, Till.Db("Select BalQuantity From StorehouseBalance Where ProductID = '1002' And StorehouseID = '01'"));
@@ -85,7 +85,7 @@ namespace POS.Tests
 				Till.Type(pos, redID, Keys.Control | Keys.R);
 				Till.Key(pos, Keys.F1);
 				Till.Type(pos, "1004");
-				string open = Sheet(pos);
+				string open = SheetID(pos);
 				Till.Key(pos, Keys.Control | Keys.K);
 				Till.Key(pos, Keys.Control | Keys.D);
 				Till.Type(pos, open, Keys.Control | Keys.R);
@@ -110,9 +110,9 @@ namespace POS.Tests
 				Till.Key(pos, Keys.Control | Keys.K);
 				Assert.Equal(new[] { "空单据不能挂单，只能清除" }, dialogs.Messages);
 				Till.Type(pos, "1002");
-				string held = Sheet(pos);
+				string held = SheetID(pos);
 				Till.Key(pos, Keys.Control | Keys.K);
-				string next = Sheet(pos);
+				string next = SheetID(pos);
 				Assert.NotEqual(held, next);
 				Assert.Equal(0, pos.DataSet.Tables["OutSheetDetail"].Rows.Count);
 				Assert.Equal(1, Till.Db("Select Count(*) From OutSheet Where SheetID = '" + held + "'"));
@@ -121,7 +121,7 @@ namespace POS.Tests
 				Till.Key(pos, Keys.Control | Keys.D);
 				Assert.Equal("", number.Text);
 				Till.Key(pos, Keys.F1);
-				Assert.Equal(next, Sheet(pos));
+				Assert.Equal(next, SheetID(pos));
 				Assert.Equal(next, number.Text);
 
 				Till.Type(pos, "", Keys.Control | Keys.T);

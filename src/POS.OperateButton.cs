@@ -62,8 +62,7 @@ namespace Business.BusinessPOS
                     } while (o != null);
                     string strSql = "Insert into Customer (CustomerID,Name) Values ('"
                         + NID + "','" + this.tBProductCode.Text.Trim().Replace("'", "''") + "')";
-                    bool Flag = DAP.ExecSQL(Business.Sys.User.DataBaseName, strSql);
-                    if (Flag)
+                    if (DAP.ExecSQL(Business.Sys.User.DataBaseName, strSql))
                     {
                         if (DataSet.Tables.Contains("Customer"))
                         {
@@ -205,8 +204,7 @@ namespace Business.BusinessPOS
                             NID + "");
                     } while (o != null);
                     string strSql = "Insert into Leaguer (LeaguerID,Name) Values (" + NID + ",'" + this.tBProductCode.Text.Trim().Replace("'", "''") + "')";
-                    bool Flag = DAP.ExecSQL(Business.Sys.User.DataBaseName, strSql);
-                    if (Flag)
+                    if (DAP.ExecSQL(Business.Sys.User.DataBaseName, strSql))
                     {
                         if (DataSet.Tables.Contains("Leaguer"))
                         {
@@ -346,11 +344,11 @@ namespace Business.BusinessPOS
                     string sBatNo = Convert.ToString(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["BatNo"]);
                     string sProductID = Convert.ToString(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["ProductID"]);
                     string sStorehouseID = Convert.ToString(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["StorehouseID"]);
-                    decimal dPQ = Convert.ToDecimal(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["PackagRef"]);
-                    decimal dp = Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Rows[iRow]["Weight"]) / Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Rows[iRow]["PackagRef"]);
-                    decimal tota = Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Rows[iRow]["Amount"]);
+                    decimal dPackagRef = Convert.ToDecimal(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["PackagRef"]);
+                    decimal dOldQuantity = Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Rows[iRow]["Weight"]) / Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Rows[iRow]["PackagRef"]);
+                    decimal dOldAmount = Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Rows[iRow]["Amount"]);
                     this.DataSet.Tables[this.strChildTableName].Rows[iRow]["Weight"] = num;
-                    this.DataSet.Tables[strChildTableName].Rows[iRow]["Quantity"] = num / dPQ;
+                    this.DataSet.Tables[strChildTableName].Rows[iRow]["Quantity"] = num / dPackagRef;
                     decimal quan = Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Rows[iRow]["Quantity"].ToString());
                     decimal price = Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Rows[iRow]["Price"].ToString());
                     decimal amount = price * quan;
@@ -359,8 +357,7 @@ namespace Business.BusinessPOS
                         + " Where SheetDetailID = '" + this.DataSet.Tables[strChildTableName].Rows[iRow]["SheetDetailID"].ToString() + "'";
                     DAP.ExecuteSQL(Business.Sys.User.HostName, sql);
                     this.DataSet.Tables[this.strChildTableName].AcceptChanges();
-                    decimal dQuantity = quan;
-                    ChangePTAmountQuantityRecipe(dp, dQuantity, tota, amount, dPQ);
+                    ChangePTAmountQuantityRecipe(dOldQuantity, quan, dOldAmount, amount, dPackagRef);
                 }
                 else
                 {
@@ -395,10 +392,10 @@ namespace Business.BusinessPOS
                     if (GetTempQuantity(sProductID, sBatNo, sStorehouseID, dQuantity, sSheetDetailID, bIsRed))
                     {
                         #region 修改DataSet值
-                        decimal dl = Convert.ToDecimal(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["Quantity"]);
-                        decimal dPta = Convert.ToDecimal(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["PTAmount"]);
-                        decimal ta = Convert.ToDecimal(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["Amount"]);
-                        decimal dTax = Convert.ToDecimal(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["TaxAmount"]);
+                        decimal dOldQuantity = Convert.ToDecimal(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["Quantity"]);
+                        decimal dOldPTAmount = Convert.ToDecimal(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["PTAmount"]);
+                        decimal dOldAmount = Convert.ToDecimal(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["Amount"]);
+                        decimal dOldTax = Convert.ToDecimal(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["TaxAmount"]);
                         this.DataSet.Tables[this.strChildTableName].Rows[iRow]["Quantity"] = dQuantity;
                         this.DataSet.Tables[this.strChildTableName].Rows[iRow]["UnitQuantity"] = num;
                         this.DataSet.Tables[this.strChildTableName].Rows[iRow]["UnitPrice"] = Convert.ToDecimal(this.DataSet.Tables[this.strChildTableName].Rows[iRow]["TaxPrice"]) * dUnitRef;
@@ -418,7 +415,7 @@ namespace Business.BusinessPOS
                         decimal dNewPTAmount = Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Rows[iRow]["PTAmount"]);
                         decimal dNewAmount = Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Rows[iRow]["Amount"]);
                         decimal dNewTax = Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Rows[iRow]["TaxAmount"]);
-                        ChangePTAmountQuantity(dl, dNewQuantity, dPta, dNewPTAmount, ta, dNewAmount, dTax, dNewTax);
+                        ChangePTAmountQuantity(dOldQuantity, dNewQuantity, dOldPTAmount, dNewPTAmount, dOldAmount, dNewAmount, dOldTax, dNewTax);
                         #endregion
                     }
                 }
@@ -496,11 +493,11 @@ namespace Business.BusinessPOS
         }
         public void SumPTAmount()
         {
-            decimal dAmount = new decimal(0);
-            decimal dTaxAmount = new decimal(0);
-            decimal dPTAmount = new decimal(0);
-            decimal dQuantity = new decimal(0);
-            decimal dFee = new decimal(0);
+            decimal dAmount = 0;
+            decimal dTaxAmount = 0;
+            decimal dPTAmount = 0;
+            decimal dQuantity = 0;
+            decimal dFee = 0;
             if (this.DataSet.Tables[this.MainTableName].Columns.Contains("Fee"))
                 dFee = Convert.ToDecimal(this.DataSet.Tables[this.MainTableName].Rows[0]["Fee"]);
             foreach (DataRow dr in this.DataSet.Tables[this.strChildTableName].Rows)

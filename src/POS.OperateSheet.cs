@@ -259,7 +259,7 @@ namespace Business.BusinessPOS
                 if (bSheetRed) sState = "销售退货单";
 
 				Application.DoEvents();	
-                if (DataSet.Tables[MainTableName].Rows[0]["SheetID"].ToString() == sText.Trim().ToUpper())
+                if (DataSet.Tables[MainTableName].Rows[0]["SheetID"].ToString() == sInputSheetID.Trim().ToUpper())
                     MessageBox.Show(sState+": " + DataSet.Tables[MainTableName].Rows[0]["SheetID"].ToString() + "    共 " + iTotalPageCount.ToString() + " 张单据", "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 else
                     MessageBox.Show(sState+": " + DataSet.Tables[MainTableName].Rows[0]["SheetID"].ToString() + "-" + DataSet.Tables[strChildTableName].Rows[0]["PartID"] + "    共 1 张单据", "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);

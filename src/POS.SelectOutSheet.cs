@@ -20,7 +20,7 @@ namespace Business.BusinessPOS
 		{
 			if(bPrintOrAcc)return false;
 
-			sText = tBProductCode.Text;
+			sInputSheetID = tBProductCode.Text;
 			bReturnOutSheet = true;
 
 			//限定POS的销售列表状态下才能调用提取销售单
@@ -48,8 +48,8 @@ namespace Business.BusinessPOS
 			}
 
 			//得到销售单号及分单号
-			string sSheetID = GetPartSheetID(tBProductCode.Text,((new Decimal(1))));
-			string sPartID = GetPartSheetID(tBProductCode.Text,((new Decimal(2))));
+			string sSheetID = GetPartSheetID(tBProductCode.Text,1);
+			string sPartID = GetPartSheetID(tBProductCode.Text,2);
 			if(sSheetID == "" || sSheetID == null)
 			{
 				MessageBox.Show("请输入正确的销售单单号", "提示", MessageBoxButtons.OK,MessageBoxIcon.Information);
@@ -97,9 +97,9 @@ namespace Business.BusinessPOS
 							
 							if(objValue != null && objValue != System.DBNull.Value)
 							{
-								int iCmaxPartID = Convert.ToInt32(objValue);
-								int iCInputPartID = Convert.ToInt32(sPartID);
-								if(iCInputPartID > iCmaxPartID || iCInputPartID <= 0)
+								int iMaxPartID = Convert.ToInt32(objValue);
+								int iInputPartID = Convert.ToInt32(sPartID);
+								if(iInputPartID > iMaxPartID || iInputPartID <= 0)
 								{
 									MessageBox.Show("[" + sSheetID + "]号单据的最大分单据号为:" + objValue.ToString() + ", 请重新输入分单据号", "提示", MessageBoxButtons.OK,MessageBoxIcon.Information);
 									return false;
@@ -184,7 +184,7 @@ namespace Business.BusinessPOS
 
 				//确定行的状态,重新触发控件的PositionChanged事件
                 // 确定主表中的数据项目
-				if(((System.Data.DataTable)DataSet.Tables[MainTableName]).Rows.Count > 0)
+				if(DataSet.Tables[MainTableName].Rows.Count > 0)
 				{	
 					#region 提取主单据时，触发Edit事件，来更新一些特殊的信息
 					DataSet.Tables[MainTableName].Rows[0].BeginEdit();
@@ -220,8 +220,8 @@ namespace Business.BusinessPOS
 					{
 						iTotalPageCurrent = 1;
 						iTotalPageCount = 1;
-						string strField= "Select Top 1 Convert(int, PartID) As intPartID from OutSheetDetail Where SheetID = '" + SqlText(sSheetID) + "' Order by intPartID DESC ";
-						object objValue=DAP.GetFieldValue(User.HostName,strField);
+						string strCmdStr= "Select Top 1 Convert(int, PartID) As intPartID from OutSheetDetail Where SheetID = '" + SqlText(sSheetID) + "' Order by intPartID DESC ";
+						object objValue=DAP.GetFieldValue(User.HostName,strCmdStr);
 						if(objValue!=null)
 						{
 							String strTempPartID=objValue.ToString().Trim();

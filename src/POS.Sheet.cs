@@ -25,7 +25,7 @@ namespace Business.BusinessPOS
             string TypeID = this.DataSet.Tables[base.MainTableName].Rows[0]["TypeID"].ToString().Replace("'", "''");
             string SettleID = this.DataSet.Tables[base.MainTableName].Rows[0]["SettleID"].ToString().Replace("'", "''");
             string PTAmount = this.DataSet.Tables[base.MainTableName].Rows[0]["PTAmount"].ToString();
-            string AccDate = Convert.ToString(this.DataSet.Tables[base.MainTableName].Rows[0]["AccDate"].ToString()).Replace("'", "''");
+            string AccDate = this.DataSet.Tables[base.MainTableName].Rows[0]["AccDate"].ToString().Replace("'", "''");
             string Amount = this.DataSet.Tables[base.MainTableName].Rows[0]["Amount"].ToString();
             string Quantity = this.DataSet.Tables[base.MainTableName].Rows[0]["Quantity"].ToString();
             string Computer = this.DataSet.Tables[base.MainTableName].Rows[0]["Computer"].ToString().Replace("'", "''");
@@ -33,16 +33,16 @@ namespace Business.BusinessPOS
             string Remark = this.DataSet.Tables[base.MainTableName].Rows[0]["Remark"].ToString().Replace("'", "''");
             string IsRed = "1";
             string SheetDate = this.DataSet.Tables[base.MainTableName].Rows[0]["SheetDate"].ToString().Replace("'", "''");
-            string ChildSheetID;
+            string SheetDetailID;
             string ProductID;
             string UnitName;
             string RecipeSheetID;
             string PartID;
-            string Quantity1;
+            string DetailQuantity;
             string Price;
             string RefPrice;
-            string Amount1;
-            string PTAmount1;
+            string DetailAmount;
+            string DetailPTAmount;
             string TaxPrice;
             string UnitRef;
             string Discount;
@@ -86,19 +86,19 @@ namespace Business.BusinessPOS
 
             foreach (DataRow dr in this.DataSet.Tables[strChildTableName].Rows)
             {
-                ChildSheetID = dr["SheetDetailID"].ToString();              
+                SheetDetailID = dr["SheetDetailID"].ToString();              
                 UnitName = dr["UnitName"].ToString().Replace("'", "''");             
-                RecipeSheetID = dr["SheetID"].ToString();               
+                string DetailSheetID = dr["SheetID"].ToString();               
                 ProductID = dr["ProductID"].ToString();             
-                ChildSheetID = ChildSheetID.Replace("'", "''");
-                RecipeSheetID = RecipeSheetID.Replace("'", "''");
+                SheetDetailID = SheetDetailID.Replace("'", "''");
+                DetailSheetID = DetailSheetID.Replace("'", "''");
                 ProductID = ProductID.Replace("'", "''");
                 PartID= dr["PartID"].ToString().Replace("'", "''");
-                Quantity1 = dr["Quantity"].ToString();
+                DetailQuantity = dr["Quantity"].ToString();
                 Price = dr["Price"].ToString();
                 RefPrice = dr["RefPrice"].ToString();
-                Amount1 = dr["Amount"].ToString();
-                PTAmount1 = dr["PTAmount"].ToString();
+                DetailAmount = dr["Amount"].ToString();
+                DetailPTAmount = dr["PTAmount"].ToString();
                 TaxPrice = dr["TaxPrice"].ToString();
                 UnitRef = dr["UnitRef"].ToString();
                 Discount = dr["Discount"].ToString();
@@ -111,13 +111,13 @@ namespace Business.BusinessPOS
                     string ExpiryDate = dr["ExpiryDate"].ToString().Replace("'", "''");
 
                     string cmdStr = "Insert into OutSheetDetail (SheetDetailID, PartID ,ProductID, UnitName, Quantity ,Price, RefPrice, Amount, PTAmount, TaxPrice, UnitRef, Discount, OutSheetID, TaxAmount, SheetID, StorehouseID, BatNo, ExpiryDate ) Values('" +
-                                   ChildSheetID + "', '" + PartID + "','" + ProductID + "', '" + UnitName + "'," + Quantity1 + ", " + Price + ", " + RefPrice + ", " + Amount1 + ", " + PTAmount1 + ", " + TaxPrice + ", " + UnitRef + ", " + Discount + ", '" + OutSheetID + "', " + TaxAmount + ", '" + RecipeSheetID + "', '" + StorehouseID + "', '" + BatNo + "', '" + ExpiryDate + "')";
+                                   SheetDetailID + "', '" + PartID + "','" + ProductID + "', '" + UnitName + "'," + DetailQuantity + ", " + Price + ", " + RefPrice + ", " + DetailAmount + ", " + DetailPTAmount + ", " + TaxPrice + ", " + UnitRef + ", " + Discount + ", '" + OutSheetID + "', " + TaxAmount + ", '" + DetailSheetID + "', '" + StorehouseID + "', '" + BatNo + "', '" + ExpiryDate + "')";
                     DAP.ExecuteSQL(User.HostName, cmdStr);
                 }
                 else
                 {
                     string cmdStr = "Insert into OutSheetDetail (SheetDetailID, PartID ,ProductID, UnitName, Quantity ,Price, RefPrice, Amount, PTAmount, TaxPrice, UnitRef, Discount, OutSheetID, TaxAmount, SheetID, StorehouseID ) Values('" +
-                                    ChildSheetID + "', '" + PartID + "','" + ProductID + "', '" + UnitName + "'," + Quantity1 + ", " + Price + ", " + RefPrice + ", " + Amount1 + ", " + PTAmount1 + ", " + TaxPrice + ", " + UnitRef + ", " + Discount + ", '" + OutSheetID + "', " + TaxAmount + ", '" + RecipeSheetID + "', '" + StorehouseID + "')";
+                                    SheetDetailID + "', '" + PartID + "','" + ProductID + "', '" + UnitName + "'," + DetailQuantity + ", " + Price + ", " + RefPrice + ", " + DetailAmount + ", " + DetailPTAmount + ", " + TaxPrice + ", " + UnitRef + ", " + Discount + ", '" + OutSheetID + "', " + TaxAmount + ", '" + DetailSheetID + "', '" + StorehouseID + "')";
                     DAP.ExecuteSQL(User.HostName, cmdStr);
                 }
             }
@@ -136,7 +136,7 @@ namespace Business.BusinessPOS
                 this.DataSet.Tables[base.MainTableName].Rows[0]["Amount"] = Convert.ToDecimal(this.DataSet.Tables[base.MainTableName].Rows[0]["Amount"]) - OldAmount + NewAmount;       //总金额
                 this.DataSet.Tables[base.MainTableName].Rows[0]["TaxAmount"] = Convert.ToDecimal(this.DataSet.Tables[base.MainTableName].Rows[0]["TaxAmount"]) - OldTaxAmount + NewTaxAmount;       //税金
                 string PTAmount = this.DataSet.Tables[base.MainTableName].Rows[0]["PTAmount"].ToString();
-                string TaxAmount = Convert.ToString(this.DataSet.Tables[base.MainTableName].Rows[0]["TaxAmount"].ToString());
+                string TaxAmount = this.DataSet.Tables[base.MainTableName].Rows[0]["TaxAmount"].ToString();
                 string Amount = this.DataSet.Tables[base.MainTableName].Rows[0]["Amount"].ToString();
                 string Quantity = this.DataSet.Tables[base.MainTableName].Rows[0]["Quantity"].ToString();
                 string cmdStr;
@@ -187,8 +187,8 @@ namespace Business.BusinessPOS
 
                 foreach (DataRow dr in this.DataSet.Tables[strChildTableName].Rows)
                 {
-                    string s1 = dr["MedID"].ToString();
-                    if (s1 != null && s1 != "" && dr["PTAmount"] != DBNull.Value)
+                    string medID = dr["MedID"].ToString();
+                    if (medID != null && medID != "" && dr["PTAmount"] != DBNull.Value)
                         amount += Convert.ToDouble(dr["PTAmount"]);
                 }
             }
@@ -208,7 +208,7 @@ namespace Business.BusinessPOS
         {
             try
             {
-                string Amount1 = this.DataSet.Tables[base.MainTableName].Rows[0]["Amount"].ToString();
+                string OldAmount = this.DataSet.Tables[base.MainTableName].Rows[0]["Amount"].ToString();
                 //计算出当前单位的毛重
                 decimal OldSumWeight = PackagRef * OldChildQuantity;
                 decimal NewSumWeight = PackagRef * NewChildQuantity;
@@ -218,20 +218,20 @@ namespace Business.BusinessPOS
                 this.DataSet.Tables[base.MainTableName].Rows[0]["Price"] = Convert.ToDecimal(this.DataSet.Tables[base.MainTableName].Rows[0]["Price"]) - OldPrice + NewPrice;
 
                 //计算当前单位的金额
-                decimal Quantity1 = Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Rows[tdb.Row]["Quantity"]);           //当前单位的数量
+                decimal ChildQuantity = Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Rows[tdb.Row]["Quantity"]);           //当前单位的数量
                 decimal Price = Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Rows[tdb.Row]["Price"]);              //当前单位的价格
-                this.DataSet.Tables[strChildTableName].Rows[tdb.Row]["Amount"] = Quantity1 * Price;
+                this.DataSet.Tables[strChildTableName].Rows[tdb.Row]["Amount"] = ChildQuantity * Price;
 
                 string Quantity = this.DataSet.Tables[base.MainTableName].Rows[0]["Quantity"].ToString();
                 decimal Fee = Convert.ToDecimal(this.DataSet.Tables[base.MainTableName].Rows[0]["Fee"]);                                //处方调剂费
                 decimal RecipeQuantity = Convert.ToDecimal(this.DataSet.Tables[base.MainTableName].Rows[0]["Quantity"]);               //处方盒数
-                decimal Amount = new decimal(0);
+                decimal RowsCount = 0;
                 if(this.DataSet.Tables[strChildTableName].Rows.Count != 0)
-                     Amount = Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Compute("Max(RowNumber)", ""));//当前处方的行数
-                this.DataSet.Tables[base.MainTableName].Rows[0]["RowsCount"] = Amount;            
+                     RowsCount = Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Compute("Max(RowNumber)", ""));//当前处方的行数
+                this.DataSet.Tables[base.MainTableName].Rows[0]["RowsCount"] = RowsCount;            
 
                 //增加一行时把调剂费算入均价
-                if (Amount1 == "0" || Amount1 == null)
+                if (OldAmount == "0" || OldAmount == null)
                     this.DataSet.Tables[base.MainTableName].Rows[0]["Price"] = Convert.ToDecimal(this.DataSet.Tables[base.MainTableName].Rows[0]["Price"].ToString()) + Fee;    
                 else
                     this.DataSet.Tables[base.MainTableName].Rows[0]["Price"] = Convert.ToDecimal(this.DataSet.Tables[base.MainTableName].Rows[0]["Price"].ToString());
@@ -239,15 +239,15 @@ namespace Business.BusinessPOS
                 decimal PackageUnitRef = Convert.ToDecimal(this.DataSet.Tables[strChildTableName].Rows[tdb.Row]["PackagRef"].ToString());       //当前商品的转换率           
                 decimal PriceMax = Convert.ToDecimal((this.DataSet.Tables[base.MainTableName].Rows[0]["Price"]).ToString()); //处方中的最高价
 
-                decimal Amount3 = Convert.ToDecimal(this.DataSet.Tables[base.MainTableName].Rows[0]["Price"]) * RecipeQuantity;           //处方总金额
+                decimal TotalAmount = Convert.ToDecimal(this.DataSet.Tables[base.MainTableName].Rows[0]["Price"]) * RecipeQuantity;           //处方总金额
                 decimal SumWeight = RecipeQuantity * Convert.ToDecimal(this.DataSet.Tables[base.MainTableName].Rows[0]["Weight"]);           //总毛重
-                this.DataSet.Tables[base.MainTableName].Rows[0]["Amount"] = Amount3;
+                this.DataSet.Tables[base.MainTableName].Rows[0]["Amount"] = TotalAmount;
                 this.DataSet.Tables[base.MainTableName].Rows[0]["SumWeight"] = SumWeight;
                 decimal Weight = Convert.ToDecimal(this.DataSet.Tables[base.MainTableName].Rows[0]["Weight"]);
                 {
                     string cmdStr;
-                    cmdStr = "Update RecipeSheet Set Amount = " + Amount3 + ", PayQuantity = " + Quantity + ", Price = " + PriceMax + ", SumWeight = " + SumWeight + 
-                              ", Weight = " + Weight + ", RowsCount = " + Amount +
+                    cmdStr = "Update RecipeSheet Set Amount = " + TotalAmount + ", PayQuantity = " + Quantity + ", Price = " + PriceMax + ", SumWeight = " + SumWeight + 
+                              ", Weight = " + Weight + ", RowsCount = " + RowsCount +
                              " Where SheetID = '" + this.DataSet.Tables[base.MainTableName].Rows[0]["SheetID"].ToString().Replace("'", "''") + "'";
                     DAP.ExecuteSQL(User.HostName, cmdStr);
                     this.DataSet.Tables[base.MainTableName].AcceptChanges();

@@ -78,8 +78,8 @@ namespace Business.BusinessPOS
 				string MainTableName=base.MainTableName;
 				DataRelationCollection drc=base.DataSet.Tables[MainTableName].ChildRelations;
 				strChildTableName = drc[0].ChildTable.TableName;
-				DataColumn[] pkclsdt = base.DataSet.Tables[MainTableName].PrimaryKey;
-				FKeyName=pkclsdt[0].ColumnName;
+				DataColumn[] primaryKey = base.DataSet.Tables[MainTableName].PrimaryKey;
+				FKeyName=primaryKey[0].ColumnName;
 				ChildKeyName=drc[0].ChildColumns[0].ColumnName;
 				rowCurrent = (DataRowView)this.BindingContext[base.DataSet, MainTableName].Current;
 				FKeyValue = rowCurrent[FKeyName].ToString();
@@ -194,9 +194,9 @@ namespace Business.BusinessPOS
 					}
 				}
 				string detailGUID = guid.ToString();
-				string sheetGUID = FKeyValue;
-				string productGUID = currentNewRow["ProductID"].ToString();
-				string storehouseGUID = currentNewRow["StorehouseID"].ToString();
+				string sheetID = FKeyValue;
+				string productID = currentNewRow["ProductID"].ToString();
+				string storehouseID = currentNewRow["StorehouseID"].ToString();
 				string amount = currentNewRow["Amount"].ToString();
 				string price = currentNewRow["Price"].ToString();
 				if(Business.Sys.Version.DBVerName.ToLower()=="medicine")
@@ -210,7 +210,7 @@ namespace Business.BusinessPOS
 						string unitName = currentNewRow["UnitName"].ToString();
 						string expirydate = currentNewRow["ExpiryDate"].ToString();
 						strSaveSql = "Insert into OutSheetDetail (SheetDetailID, SheetID, ProductID, UnitName, UnitQuantity, Quantity, StorehouseID, SN, Amount, TaxPrice, Price, RefPrice, PTAmount, TaxAmount, BatNo, ExpiryDate) Values(@SheetDetailID, @SheetID, @ProductID, @UnitName, 1, 1, @StorehouseID, @SN, @Amount, @TaxPrice, @Price, @RefPrice, @PTAmount, @TaxAmount, @BatNo, @ExpiryDate)";
-						this.DAP.ExecuteSQL(Business.Sys.User.HostName, strSaveSql, "@SheetDetailID", detailGUID, "@SheetID", sheetGUID, "@ProductID", productGUID, "@UnitName", unitName, "@StorehouseID", storehouseGUID, "@SN", serialNumber, "@Amount", amount, "@TaxPrice", taxprice, "@Price", price, "@RefPrice", refprice, "@PTAmount", ptamount, "@TaxAmount", taxamount, "@BatNo", batno, "@ExpiryDate", expirydate);
+						this.DAP.ExecuteSQL(Business.Sys.User.HostName, strSaveSql, "@SheetDetailID", detailGUID, "@SheetID", sheetID, "@ProductID", productID, "@UnitName", unitName, "@StorehouseID", storehouseID, "@SN", serialNumber, "@Amount", amount, "@TaxPrice", taxprice, "@Price", price, "@RefPrice", refprice, "@PTAmount", ptamount, "@TaxAmount", taxamount, "@BatNo", batno, "@ExpiryDate", expirydate);
 					}
 					else
 					{
@@ -219,7 +219,7 @@ namespace Business.BusinessPOS
 						string expirydate = currentNewRow["ExpiryDate"].ToString();
 						string remark = currentNewRow["Remark"].ToString();
 						strSaveSql = "Insert into RecipeSheetDetail (SheetDetailID, SheetID, ProductID, Quantity, StorehouseID, SN, Amount, Price, BatNo, ExpiryDate, Remark) Values(@SheetDetailID, @SheetID, @ProductID, @Quantity, @StorehouseID, @SN, @Amount, @Price, @BatNo, @ExpiryDate, @Remark)";
-						this.DAP.ExecuteSQL(Business.Sys.User.HostName, strSaveSql, "@SheetDetailID", detailGUID, "@SheetID", sheetGUID, "@ProductID", productGUID, "@Quantity", quantity, "@StorehouseID", storehouseGUID, "@SN", serialNumber, "@Amount", amount, "@Price", price, "@BatNo", batno, "@ExpiryDate", expirydate, "@Remark", remark);
+						this.DAP.ExecuteSQL(Business.Sys.User.HostName, strSaveSql, "@SheetDetailID", detailGUID, "@SheetID", sheetID, "@ProductID", productID, "@Quantity", quantity, "@StorehouseID", storehouseID, "@SN", serialNumber, "@Amount", amount, "@Price", price, "@BatNo", batno, "@ExpiryDate", expirydate, "@Remark", remark);
 					}
 				else
 				{
@@ -229,7 +229,7 @@ namespace Business.BusinessPOS
 					string taxprice = currentNewRow["TaxPrice"].ToString();
 					string unitName = currentNewRow["UnitName"].ToString();
 					strSaveSql = "Insert into OutSheetDetail (SheetDetailID, SheetID, ProductID, UnitName, UnitQuantity, Quantity, StorehouseID, SN, Amount, TaxPrice, Price, RefPrice, PTAmount, TaxAmount) Values(@SheetDetailID, @SheetID, @ProductID, @UnitName, 1, 1, @StorehouseID, @SN, @Amount, @TaxPrice, @Price, @RefPrice, @PTAmount, @TaxAmount)";
-					this.DAP.ExecuteSQL(Business.Sys.User.HostName, strSaveSql, "@SheetDetailID", detailGUID, "@SheetID", sheetGUID, "@ProductID", productGUID, "@UnitName", unitName, "@StorehouseID", storehouseGUID, "@SN", serialNumber, "@Amount", amount, "@TaxPrice", taxprice, "@Price", price, "@RefPrice", refprice, "@PTAmount", ptamount, "@TaxAmount", taxamount);
+					this.DAP.ExecuteSQL(Business.Sys.User.HostName, strSaveSql, "@SheetDetailID", detailGUID, "@SheetID", sheetID, "@ProductID", productID, "@UnitName", unitName, "@StorehouseID", storehouseID, "@SN", serialNumber, "@Amount", amount, "@TaxPrice", taxprice, "@Price", price, "@RefPrice", refprice, "@PTAmount", ptamount, "@TaxAmount", taxamount);
 				}
 				this.DAP.CommitTransaction(Business.Sys.User.HostName);
 				DataSet.Tables[strChildTableName].AcceptChanges();
@@ -245,10 +245,9 @@ namespace Business.BusinessPOS
 						else
 						{
 							decimal decAmount = Convert.ToDecimal(currentNewRow["Amount"]);
-							decimal decPtamount = Convert.ToDecimal(currentNewRow["Amount"]);
-							decimal decTaxamount = Convert.ToDecimal(currentNewRow["Quantity"]);
+							decimal decQuantity = Convert.ToDecimal(currentNewRow["Quantity"]);
 							decimal decPackagref = Convert.ToDecimal(currentNewRow["PackagRef"]);
-							ChangePTAmountQuantityRecipe(0, decTaxamount, 0, decPtamount, decPackagref);
+							ChangePTAmountQuantityRecipe(0, decQuantity, 0, decAmount, decPackagref);
 						}
 					else
 					{
@@ -331,19 +330,19 @@ namespace Business.BusinessPOS
 					return true;
 				}
 			}
-			catch(SqlException myMessage2)
+			catch(SqlException sqlEx)
 			{
-				MessageBox.Show(myMessage2.Message,"提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
+				MessageBox.Show(sqlEx.Message,"提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
 				return false;
 			}
-			catch(SocketException myMessage5)
+			catch(SocketException sockEx)
 			{
-				MessageBox.Show(myMessage5.Message,"提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
+				MessageBox.Show(sockEx.Message,"提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
 				return false;
 			}
-			catch(Exception myMessage6)
+			catch(Exception err)
 			{
-				MessageBox.Show(myMessage6.Message,"提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
+				MessageBox.Show(err.Message,"提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
 				return false;
 			}
 		}
@@ -369,7 +368,7 @@ namespace Business.BusinessPOS
 				return "";
 			try
 			{
-				string outFlag="";
+				string sSelectedValues="";
 				bool bFind=false;
 				for(int i=0; i<inTdb.Columns.Count; i++)
 					if(inTdb.Columns[i].DataField == sColName)
@@ -393,9 +392,9 @@ namespace Business.BusinessPOS
 				for(int i=0; i<inTdb.Splits[0].Rows.Count; i++)
 				{
 					if(Convert.ToInt16(inTdb.Columns["IsSelected"].CellValue(i))==1)
-						outFlag+="'" + inTdb.Columns[sColName].CellText(i) + "',";
+						sSelectedValues+="'" + inTdb.Columns[sColName].CellText(i) + "',";
 				}
-				return outFlag.TrimEnd(',');
+				return sSelectedValues.TrimEnd(',');
 			}
 			catch
 			{

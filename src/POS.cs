@@ -35,8 +35,7 @@ namespace Business.BusinessPOS
 			this.timer1.Tick+=new EventHandler(ShowTime);
 			if(GetPOSOptionBool("Print",false)&&!GetPOSOptionBool("PrintCustom",false))
 			{
-				string file_path=Application.StartupPath;
-				StreamReader sr=new StreamReader(file_path+"\\PrintFormat.txt",
+				StreamReader sr=new StreamReader(Application.StartupPath+"\\PrintFormat.txt",
 					System.Text.Encoding.Default);
 				string strValue="";
 				string strLine;
@@ -462,7 +461,7 @@ namespace Business.BusinessPOS
 		private int iTotalPageCount;
 		private bool bNewSheet;
 		private bool bReturnOutSheet;		//是否处方退药
-		private string sText;
+		private string sInputSheetID;
 
 		private bool bRecipe;
 		#endregion
@@ -661,7 +660,7 @@ namespace Business.BusinessPOS
 				sType=DataSet.Tables[MainTableName].Rows[0]["TypeID"].ToString(),
 				sSettle="1",
 				sPTAmount=DataSet.Tables[MainTableName].Rows[0]["PTAmount"].ToString(),
-				sAccDate=Convert.ToString(DataSet.Tables[MainTableName].Rows[0]["AccDate"].ToString()).Replace("'","''"),
+				sAccDate=DataSet.Tables[MainTableName].Rows[0]["AccDate"].ToString().Replace("'","''"),
 				sAmount=DataSet.Tables[MainTableName].Rows[0]["Amount"].ToString(),
 				sQuantity=DataSet.Tables[MainTableName].Rows[0]["Quantity"].ToString(),
 				sComputer=DataSet.Tables[MainTableName].Rows[0]["Computer"].ToString().Replace("'","''"),
@@ -753,24 +752,24 @@ namespace Business.BusinessPOS
 			DAP.BeginTransaction(User.HostName);
 			DAP.ExecuteSQL(User.HostName,strSQL);
 
-			string sDetailID,sPartID,sQty,sPrice,sRefPrice,sAmt,sPTAmt,sTAmt,sTPrice,sDHRID,sBatNo,sExpDate,sDiscountSingle;
-			foreach(DataRow rows in DataSet.Tables[strChildTableName].Rows)
+			string sDetailID,sPartID,sQty,sPrice,sRefPrice,sAmt,sPTAmt,sTAmt,sTPrice,sOutSheetID,sBatNo,sExpDate,sDiscountSingle;
+			foreach(DataRow row in DataSet.Tables[strChildTableName].Rows)
 			{
-				sDetailID=rows["SheetDetailID"].ToString().Replace("'","''");
-				sPartID=rows["PartID"].ToString().Replace("'","''");
-				sQty=rows["Quantity"].ToString();
-				sPrice=rows["Price"].ToString();
-				sRefPrice=rows["RefPrice"].ToString();
-				sAmt=rows["Amount"].ToString();
-				sPTAmt=rows["PTAmount"].ToString();
-				sTPrice=rows["TaxPrice"].ToString();
-				sDiscountSingle=rows["Discount"].ToString();
-				sDHRID=rows["OutSheetID"].ToString().Replace("'","''");
-				sTAmt=rows["TaxAmount"].ToString();
+				sDetailID=row["SheetDetailID"].ToString().Replace("'","''");
+				sPartID=row["PartID"].ToString().Replace("'","''");
+				sQty=row["Quantity"].ToString();
+				sPrice=row["Price"].ToString();
+				sRefPrice=row["RefPrice"].ToString();
+				sAmt=row["Amount"].ToString();
+				sPTAmt=row["PTAmount"].ToString();
+				sTPrice=row["TaxPrice"].ToString();
+				sDiscountSingle=row["Discount"].ToString();
+				sOutSheetID=row["OutSheetID"].ToString().Replace("'","''");
+				sTAmt=row["TaxAmount"].ToString();
 				if(Version.DBVerName.ToLower()=="medicine")
 				{
-					sBatNo=rows["BatNo"].ToString().Replace("'","''");
-					sExpDate=rows["ExpiryDate"].ToString().Replace("'","''");
+					sBatNo=row["BatNo"].ToString().Replace("'","''");
+					sExpDate=row["ExpiryDate"].ToString().Replace("'","''");
 					strSQL="Update OutSheetDetail Set PartID = '"+sPartID+"'"+
 						",Quantity = "+sQty+
 						",Price = "+sPrice+
@@ -779,7 +778,7 @@ namespace Business.BusinessPOS
 						", PTAmount = "+sPTAmt+
 						", TaxPrice = "+sTPrice+
 						", Discount = "+sDiscountSingle+
-						",OutSheetID = '"+sDHRID+"'"+
+						",OutSheetID = '"+sOutSheetID+"'"+
 						", TaxAmount = "+sTAmt+
 						", BatNo = '"+sBatNo+"'"+
 						", ExpiryDate = '"+sExpDate+"'"+
@@ -796,7 +795,7 @@ namespace Business.BusinessPOS
 						", PTAmount = "+sPTAmt+
 						", TaxPrice = "+sTPrice+
 						", Discount = "+sDiscountSingle+
-						",OutSheetID = '"+sDHRID+"'"+
+						",OutSheetID = '"+sOutSheetID+"'"+
 						", TaxAmount = "+sTAmt+
 						" Where SheetDetailID = '"+sDetailID+"'";
 					DAP.ExecuteSQL(User.HostName,strSQL);

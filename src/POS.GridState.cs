@@ -30,12 +30,12 @@ namespace Business.BusinessPOS
                 }
 
 
-                bool b = POSOption.GetPOSOptionBool(OptionDS, "DispartDisplay", false);
+                bool bSplitDisplay = POSOption.GetPOSOptionBool(OptionDS, "DispartDisplay", false);
 
                 string s = sState.Trim().ToLower();
                 if (s == States.SelectProduct.ToString().ToLower())
                 {
-                    if (b)
+                    if (bSplitDisplay)
                     {
                         tdb.Dock = DockStyle.Top;
                         tdb.Height = 154;
@@ -69,7 +69,7 @@ namespace Business.BusinessPOS
 
                 else if (s == States.SelectUnit.ToString().ToLower())
                 {
-                    if (b)
+                    if (bSplitDisplay)
                     {
                         tdb.Dock = DockStyle.Top;
                         tdb.Height = 154;
@@ -103,7 +103,7 @@ namespace Business.BusinessPOS
 
                 else if (s == States.SelectCustomer.ToString().ToLower())
                 {
-                    if (b)
+                    if (bSplitDisplay)
                     {
                         tdb.Dock = DockStyle.Top;
                         tdb.Height = 154;
@@ -138,7 +138,7 @@ namespace Business.BusinessPOS
 
                 else if (s == States.SelectLeaguer.ToString().ToLower())
                 {
-                    if (b)
+                    if (bSplitDisplay)
                     {
                         tdb.Dock = DockStyle.Top;
                         tdb.Height = 154;
@@ -173,7 +173,7 @@ namespace Business.BusinessPOS
 
                 else if (s == States.SelectEmployee.ToString().ToLower())
                 {
-                    if (b)
+                    if (bSplitDisplay)
                     {
                         tdb.Dock = DockStyle.Top;
                         tdb.Height = 154;
@@ -207,7 +207,7 @@ namespace Business.BusinessPOS
                 }
                 else if (s == States.SelectRecipeSheet.ToString().ToLower())
                 {
-                    if (b)
+                    if (bSplitDisplay)
                     {
                         tdb.Dock = DockStyle.Top;
                         tdb.Height = 154;
@@ -240,7 +240,7 @@ namespace Business.BusinessPOS
                 }
                 else if (s == States.SaleList.ToString().ToLower())
                 {
-                    if (b) tdb.Dock = DockStyle.Fill;
+                    if (bSplitDisplay) tdb.Dock = DockStyle.Fill;
                     tdb.Visible = true;
                     if (this.TDBGridSP != null) this.TDBGridSP.Visible = false;
                     if (this.TDBGridC != null) this.TDBGridC.Visible = false;
@@ -256,7 +256,7 @@ namespace Business.BusinessPOS
 
                 else
                 {
-                    if (b) tdb.Dock = DockStyle.Fill;
+                    if (bSplitDisplay) tdb.Dock = DockStyle.Fill;
                     tdb.Visible = true;
                     if (this.TDBGridSP != null) this.TDBGridSP.Visible = false;
                     if (this.TDBGridC != null) this.TDBGridC.Visible = false;
@@ -340,8 +340,8 @@ namespace Business.BusinessPOS
             t.Enabled = false;
             try
             {
-                XmlForm.DataAccessProxy.User dt = new XmlForm.DataAccessProxy.User();
-                dt.UserRenewal(Business.Sys.User.HostName);
+                XmlForm.DataAccessProxy.User userProxy = new XmlForm.DataAccessProxy.User();
+                userProxy.UserRenewal(Business.Sys.User.HostName);
                 bUserRenewal = true;
                 ChangeUserRenewalText(dlb_NetState);
 
@@ -380,16 +380,16 @@ namespace Business.BusinessPOS
         /// </summary>
         private void SaveXmlData()
         {
-            POSBack cw = null;
+            POSBack frmWait = null;
             try
             {
                 if (File.Exists(Application.StartupPath + "\\SaveData.xml"))
                 {
                     Application.DoEvents();
 
-                    cw = new POSBack();
-                    cw.BackText = "正在保存上次断网后的数据，请稍侯...";
-                    cw.Show();
+                    frmWait = new POSBack();
+                    frmWait.BackText = "正在保存上次断网后的数据，请稍侯...";
+                    frmWait.Show();
                     Application.DoEvents();
 
                     SaveDS.ReadXml(Application.StartupPath + "\\SaveData.xml", System.Data.XmlReadMode.ReadSchema);
@@ -398,8 +398,7 @@ namespace Business.BusinessPOS
                         base.RemoveAllTableRowEvents();
                         base.DataSet.Merge(SaveDS);
 
-                        DataRow dr = base.DataSet.Tables[base.MainTableName].Rows[0];
-                        if (this.RepairDatSetSheetID())
+                        if (this.RepairDataSetSheetID())
                         {
                             this.SaveData();
                             SaveDS.Tables[strChildTableName].Clear();
@@ -412,14 +411,14 @@ namespace Business.BusinessPOS
                         ClearRecords();
                         base.AddAllTableRowEvents();
                     }
-                    cw.Close();
+                    frmWait.Close();
                 }
                 else
                     SaveDS.ReadXmlSchema(Application.StartupPath + "\\POS.xsd");
             }
             catch
             {
-                if (cw != null) cw.Close();
+                if (frmWait != null) frmWait.Close();
             }
         }
         private string GetSaveDSSheetID()
@@ -448,7 +447,7 @@ namespace Business.BusinessPOS
                 return false;
             }
         }
-        private bool RepairDatSetSheetID()
+        private bool RepairDataSetSheetID()
         {
             if (!base.DataSet.Tables.Contains(base.MainTableName)) return false;
             if (base.DataSet.Tables[base.MainTableName].Rows.Count == 0) return false;
@@ -476,7 +475,7 @@ namespace Business.BusinessPOS
             if (!bUserRenewal) return true;
             try
             {
-                int i = 0;
+                int iSaleQuantity = 0;
                 string sFilter;
                 switch (Business.Sys.Version.DBVerName.ToLower())
                 {
@@ -488,7 +487,7 @@ namespace Business.BusinessPOS
                         break;
                 }
                 foreach (DataRow dr in base.DataSet.Tables[strChildTableName].Select(sFilter))
-                    i = i + Convert.ToInt32(dr["Quantity"]);
+                    iSaleQuantity = iSaleQuantity + Convert.ToInt32(dr["Quantity"]);
 
                 string sSql;
                 switch (Business.Sys.Version.DBVerName.ToLower())
@@ -504,8 +503,8 @@ namespace Business.BusinessPOS
                 }
                 object o = base.DAP.GetDBFieldValue(Sys.User.DataBaseName, sSql);
                 if (o == null || o.GetType() == typeof(System.DBNull)) return false;
-                int j = Convert.ToInt32(o);  //按网络数据库库存数量
-                if (j >= i) return true;
+                int iBalQuantity = Convert.ToInt32(o);  //按网络数据库库存数量
+                if (iBalQuantity >= iSaleQuantity) return true;
                 return false;
             }
             catch (Exception ex)
@@ -519,9 +518,9 @@ namespace Business.BusinessPOS
             if (!bUserRenewal) return true;
             try
             {
-                int i = 0;
+                int iSaleQuantity = 0;
                 foreach (DataRow dr in base.DataSet.Tables[strChildTableName].Select("ProductID = '" + QuoteValue(sProductID) + "'"))
-                    i = i + Convert.ToInt32(dr["Quantity"]);
+                    iSaleQuantity = iSaleQuantity + Convert.ToInt32(dr["Quantity"]);
                 string sSql;
                 switch (Business.Sys.Version.DBVerName.ToLower())
                 {
@@ -537,8 +536,8 @@ namespace Business.BusinessPOS
 
                 object o = base.DAP.GetDBFieldValue(Sys.User.DataBaseName, sSql);
                 if (o == null || o.GetType() == typeof(System.DBNull)) return false;
-                int j = Convert.ToInt32(o); //按网络数据库库存数量
-                if (j >= i) return true;
+                int iBalQuantity = Convert.ToInt32(o); //按网络数据库库存数量
+                if (iBalQuantity >= iSaleQuantity) return true;
                 return false;
             }
             catch (Exception ex)

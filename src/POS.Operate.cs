@@ -59,7 +59,7 @@ namespace Business.BusinessPOS
 				string strUnitName = Convert.ToString(DataSet.Tables[strChildTableName].Rows[row]["UnitName"]);
 				decimal DecUnitRef=Convert.ToDecimal(DataSet.Tables[strChildTableName].Rows[row]["UnitRef"]);
 				decimal DecMainPrice = DecNewPrice;
-				decimal DEcTaxPrice = Convert.ToDecimal(DataSet.Tables[strChildTableName].Rows[tdb.Row]["TaxPrice"]);
+				decimal DecTaxPrice = Convert.ToDecimal(DataSet.Tables[strChildTableName].Rows[tdb.Row]["TaxPrice"]);
 				decimal DecMinPrice=0;
 				decimal DecMaxPrice=0;
 				if(DataSet.Tables[strChildTableName].Columns.Contains("MinPrice"))
@@ -67,16 +67,16 @@ namespace Business.BusinessPOS
 				if(DataSet.Tables[strChildTableName].Columns.Contains("MaxPrice"))
 					DecMaxPrice = Convert.ToDecimal(DataSet.Tables[strChildTableName].Rows[tdb.Row]["MaxPrice"]);
 			
-				decimal mindecMainPrice = DecMinPrice;
-				decimal maxdecMainPrice = DecMaxPrice;
+				decimal DecMinUnitPrice = DecMinPrice;
+				decimal DecMaxUnitPrice = DecMaxPrice;
 				if(strUnit != strUnitName)
 				{	
 					DecMainPrice = DecNewPrice/DecUnitRef;
-					mindecMainPrice = DecMinPrice*DecUnitRef;
-					maxdecMainPrice = DecMaxPrice*DecUnitRef;
+					DecMinUnitPrice = DecMinPrice*DecUnitRef;
+					DecMaxUnitPrice = DecMaxPrice*DecUnitRef;
 				}
 			
-				if(DecMainPrice < DEcTaxPrice)
+				if(DecMainPrice < DecTaxPrice)
 				{
 					if(DecMinPrice == 0)
 					{
@@ -88,12 +88,12 @@ namespace Business.BusinessPOS
 					if(DecMainPrice  < DecMinPrice)
 					{
 						MessageBox.Show("修改后的单价小于药品："+DataSet.Tables[strChildTableName].Rows[tdb.Row]["Name"]+"" +
-							" 定义的最低限价 "+mindecMainPrice.ToString("0.00")+"，不能修改单价","提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
+							" 定义的最低限价 "+DecMinUnitPrice.ToString("0.00")+"，不能修改单价","提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
 						tBProductCode.Text = "";
 						return;
 					}
 				}
-				if(DecMainPrice > DEcTaxPrice)
+				if(DecMainPrice > DecTaxPrice)
 				{
 					if(DecMaxPrice == 0)
 					{
@@ -105,7 +105,7 @@ namespace Business.BusinessPOS
 					if(DecMainPrice  > DecMaxPrice)
 					{
 						MessageBox.Show("修改后的单价大于药品："+DataSet.Tables[strChildTableName].Rows[tdb.Row]["Name"]+"" +
-							" 定义的最高限价 "+maxdecMainPrice.ToString("0.00")+"，不能修改单价","提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
+							" 定义的最高限价 "+DecMaxUnitPrice.ToString("0.00")+"，不能修改单价","提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
 						tBProductCode.Text = "";
 						return;
 					}
@@ -168,21 +168,21 @@ namespace Business.BusinessPOS
 					return;
 				}
 
-				int DisCount = Convert.ToInt32(tBProductCode.Text);
+				int iDiscount = Convert.ToInt32(tBProductCode.Text);
 				int iProductDisCount = GetPOSOptionInt("DisCount",0);
-				if(DisCount<0)
+				if(iDiscount<0)
 				{
 					MessageBox.Show("输入的商品折扣应是大等于0的整数","提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
 					return;
 				}
 
-				if(DisCount > iProductDisCount)
+				if(iDiscount > iProductDisCount)
 				{
 					MessageBox.Show("输入的商品折扣应是小于最低折扣限制: "+iProductDisCount.ToString()+" 的整数","提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
 					return;
 				}
 
-				decimal Discount=Convert.ToDecimal(DisCount)/100;
+				decimal Discount=Convert.ToDecimal(iDiscount)/100;
 
 				DataSet.Tables[MainTableName].Rows[0].BeginEdit();
 				DataSet.Tables[MainTableName].Rows[0]["Discount"] = Discount;
@@ -206,14 +206,14 @@ namespace Business.BusinessPOS
 					DataSet.Tables[strChildTableName].Rows[i]["Discount"] = Discount;
 					DataSet.Tables[strChildTableName].Rows[i].EndEdit();
 				
-					string Amount = DataSet.Tables[strChildTableName].Rows[i]["Amount"].ToString();
-					string PTAmount = DataSet.Tables[strChildTableName].Rows[i]["PTAmount"].ToString();
-					string Discount1 = DataSet.Tables[strChildTableName].Rows[i]["Discount"].ToString();
+					string sAmount = DataSet.Tables[strChildTableName].Rows[i]["Amount"].ToString();
+					string sPTAmount = DataSet.Tables[strChildTableName].Rows[i]["PTAmount"].ToString();
+					string sDiscount = DataSet.Tables[strChildTableName].Rows[i]["Discount"].ToString();
 				
 					string strUpdate = "Update OutSheetDetail Set " +		
-						" Amount = " + Amount + 
-						", PTAmount = " + PTAmount + 
-						", Discount = " + Discount1 +
+						" Amount = " + sAmount + 
+						", PTAmount = " + sPTAmount + 
+						", Discount = " + sDiscount +
 						" Where SheetDetailID = '" + DataSet.Tables[strChildTableName].Rows[i]["SheetDetailID"].ToString().Replace("'", "''") +
 						"'";
 
@@ -221,18 +221,18 @@ namespace Business.BusinessPOS
 					DataSet.Tables[strChildTableName].AcceptChanges();
 				}
 				SumPTAmount();
-				string Amount1 = DataSet.Tables[MainTableName].Rows[0]["Amount"].ToString();
-				string PTAmount1 = DataSet.Tables[MainTableName].Rows[0]["PTAmount"].ToString();
-				string Discount2 = DataSet.Tables[MainTableName].Rows[0]["Discount"].ToString();
+				string sSheetAmount = DataSet.Tables[MainTableName].Rows[0]["Amount"].ToString();
+				string sSheetPTAmount = DataSet.Tables[MainTableName].Rows[0]["PTAmount"].ToString();
+				string sSheetDiscount = DataSet.Tables[MainTableName].Rows[0]["Discount"].ToString();
 				
-				string strUpdate1 = "Update OutSheet Set " +		
-					" Amount = " + Amount1 + 
-					", PTAmount = " + PTAmount1 + 
-					", Discount = " + Discount2 +
+				string strUpdateSheet = "Update OutSheet Set " +		
+					" Amount = " + sSheetAmount + 
+					", PTAmount = " + sSheetPTAmount + 
+					", Discount = " + sSheetDiscount +
 					" Where SheetID = '" + DataSet.Tables[MainTableName].Rows[0]["SheetID"].ToString().Replace("'", "''") +
 					"'";
 
-				DAP.ExecuteSQL(Business.Sys.User.HostName,strUpdate1);
+				DAP.ExecuteSQL(Business.Sys.User.HostName,strUpdateSheet);
 				DataSet.Tables[MainTableName].AcceptChanges();
 			}
 			catch(Exception error)
@@ -249,7 +249,7 @@ namespace Business.BusinessPOS
 
 		public string ToDisconutString(decimal d)
 		{
-			decimal tempDiscount = (decimal)d*100;
+			decimal tempDiscount = d*100;
 			string strDiscount;
 			int temp = Convert.ToInt32(tempDiscount);
 		
@@ -291,7 +291,7 @@ namespace Business.BusinessPOS
 				if(Business.Sys.Version.DBVerName.ToLower() == "medicine" && DataSet.Tables[MainTableName].Columns.Contains("IsRecipe"))
 					bRecipeState = Convert.ToBoolean(DataSet.Tables[MainTableName].Rows[0]["IsRecipe"]);
 
-				decimal d = Convert.ToDecimal(tBProductCode.Text);
+				decimal decNewQuantity = Convert.ToDecimal(tBProductCode.Text);
 				tBProductCode.Text = "";
 				decimal RecipeQuantity = 0;
 				if(bRecipeState)
@@ -307,13 +307,13 @@ namespace Business.BusinessPOS
 				if(PackagRef == 0)
 					PackagRef = 1;
 
-				if(d > 0)
+				if(decNewQuantity > 0)
 				{
 					if(bRecipeState)
-						ChangeRecipeQuantity(Convert.ToInt32(d));
+						ChangeRecipeQuantity(Convert.ToInt32(decNewQuantity));
 					else if(IsGrain)//按当量数销售
 					{
-						if(d%PackagRef != 0)//不能被包装数整除
+						if(decNewQuantity%PackagRef != 0)//不能被包装数整除
 						{
 							MessageBox.Show("数量应是包装数的倍数,请修改数量","提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
 							return;
@@ -321,7 +321,7 @@ namespace Business.BusinessPOS
 					}
 					else
 					{
-						ChangeQuantity(d);
+						ChangeQuantity(decNewQuantity);
 						Application.DoEvents(); 
 						tBProductCode.Text = ""  ;
 						return;
@@ -338,7 +338,7 @@ namespace Business.BusinessPOS
                     case "medicine":
                         if (bRecipeState == true)
                         {
-                            if (ValidateRecipeNum(DataSet.Tables[MainTableName].Rows[0]["RecipeSheetID"].ToString(), Convert.ToInt32(d)) == false)
+                            if (ValidateRecipeNum(DataSet.Tables[MainTableName].Rows[0]["RecipeSheetID"].ToString(), Convert.ToInt32(decNewQuantity)) == false)
                             {
                                 MessageBox.Show("方数应小于处方单的剩余方数", "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
                                 ChangeRecipeQuantity(Convert.ToInt32(RecipeQuantity));
@@ -348,15 +348,15 @@ namespace Business.BusinessPOS
                         else
                         {
                             if (bIsRecipeSheet == false)
-                                ChangeQuantity(d / PackagRef);
+                                ChangeQuantity(decNewQuantity / PackagRef);
                             else
-                                ChangeQuantity(d);
+                                ChangeQuantity(decNewQuantity);
                             return;
 
                         }
                         break;
                     default:
-                        ChangeQuantity(d / PackagRef);
+                        ChangeQuantity(decNewQuantity / PackagRef);
                         return;
                 };
 			}
@@ -489,7 +489,7 @@ namespace Business.BusinessPOS
                    
                     Application.DoEvents();
                    
-                    DialogResult dr = tempSave.ShowDialog();
+                    tempSave.ShowDialog();
                     tempSave.Dispose();
                 }
                 catch
@@ -720,8 +720,7 @@ namespace Business.BusinessPOS
 				return "" ;
 			else
 			{
-				string StrID = Convert.ToString(tdb.Columns["ProductID"].CellValue(tdb.Row));
-				return StrID;				
+				return Convert.ToString(tdb.Columns["ProductID"].CellValue(tdb.Row));				
 			}
 		}
 	}

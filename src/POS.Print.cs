@@ -184,31 +184,31 @@ namespace Business.BusinessPOS
 
           // 排序条件
           string sort="";
-          string str="";
+          string sGroupCols="";
           if(bGroupStorehouse&&dt.Columns.Contains("StorehouseID"))
           {
             sort+="StorehouseID ASC";
-            str+="StorehouseID";    
+            sGroupCols+="StorehouseID";    
           }
           if(sort.Trim().Length>0)
           {
             sort+=" , ";
-            str+=",";
+            sGroupCols+=",";
           }
           if(bGroupLocation&&dt.Columns.Contains("Location"))
           {
             sort+="Location ASC";
-            str+="Location";
+            sGroupCols+="Location";
           }
           else
           {
             sort=sort.Trim().TrimEnd(new char[]{','});
-            str=str.Trim().TrimEnd(new char[]{','});
+            sGroupCols=sGroupCols.Trim().TrimEnd(new char[]{','});
           }
 
           // 过滤数据集
           DataRow[] drs=dt.Select("",sort);
-          string[] cols=str.Split(new char[]{','});
+          string[] cols=sGroupCols.Split(new char[]{','});
           ArrayList colsArray=new ArrayList();
           for(int i=0;i<cols.Length;i++)
             colsArray.Add(cols[i]);
@@ -244,31 +244,31 @@ namespace Business.BusinessPOS
 
       // 排序条件
       string sort="";
-      string str="";
+      string sGroupCols="";
       if(bGroupStorehouse&&dt.Columns.Contains("StorehouseID"))
       {
         sort+="StorehouseID ASC";
-        str+="StorehouseID";    
+        sGroupCols+="StorehouseID";    
       }
       if(sort.Trim().Length>0)
       {
         sort+=" , ";
-        str+=",";
+        sGroupCols+=",";
       }
       if(bGroupLocation&&dt.Columns.Contains("Location"))
       {
         sort+="Location ASC";
-        str+="Location";
+        sGroupCols+="Location";
       }
       else
       {
         sort=sort.Trim().TrimEnd(new char[]{','});
-        str=str.Trim().TrimEnd(new char[]{','});
+        sGroupCols=sGroupCols.Trim().TrimEnd(new char[]{','});
       }
 
       // 过滤数据集
       DataRow[] drs=dt.Select("",sort);
-      string[] cols=str.Split(new char[]{','});
+      string[] cols=sGroupCols.Split(new char[]{','});
       ArrayList colsArray=new ArrayList();
       for(int i=0;i<cols.Length;i++)
         colsArray.Add(cols[i]);
@@ -574,13 +574,13 @@ namespace Business.BusinessPOS
       {
         for(int p1=0;(p1<sPrintFormat.Length-1);p1++) 
         {
-          string[] PrintF=sPrintFormat[p1].Split(new char[]{'|'});
-          object[] MM=new object[PrintF.Length];
+          string[] sFieldDefs=sPrintFormat[p1].Split(new char[]{'|'});
+          object[] oFieldValues=new object[sFieldDefs.Length];
           string sFormat="";
 
-          for(int n=0;n<PrintF.Length;n++) 
+          for(int n=0;n<sFieldDefs.Length;n++) 
           {
-            string[] sFields=PrintF[n].Split(new char[]{';'});
+            string[] sFields=sFieldDefs[n].Split(new char[]{';'});
             if(sFields.Length!=4) 
             {
               MessageBox.Show("打印格式化文件定义错误，请重新修改格式化文件ProductFormat.txt","提示",MessageBoxButtons.OK,MessageBoxIcon.Information);
@@ -588,26 +588,26 @@ namespace Business.BusinessPOS
               return false;
             }
             if(sFields[1].Trim().ToUpper()=="SPACE")
-              MM[n]=sFields[0];
+              oFieldValues[n]=sFields[0];
             else if(sFields[1].Trim().ToUpper()=="NUMBER")
-              MM[n]=Convert.ToDecimal(DataSet.Tables[strChildTableName].Rows[i][sFields[0]]).ToString(sFields[3]);
+              oFieldValues[n]=Convert.ToDecimal(DataSet.Tables[strChildTableName].Rows[i][sFields[0]]).ToString(sFields[3]);
             else
-              MM[n]=DataSet.Tables[strChildTableName].Rows[i][sFields[0]].ToString();
+              oFieldValues[n]=DataSet.Tables[strChildTableName].Rows[i][sFields[0]].ToString();
 
             if(sFields[2].Trim()=="")
-              sFormat=sFormat+MM[n];
+              sFormat=sFormat+oFieldValues[n];
             else
               sFormat=sFormat+sFields[2];
           }
-          objFile.WriteLine(sFormat,MM);
+          objFile.WriteLine(sFormat,oFieldValues);
         }
       }
       #endregion
       objFile.WriteLine("--------------------------------");
       if (sIsRed.ToLower() == "false")
       {
-        decimal account = Convert.ToDecimal(DataSet.Tables[MainTableName].Rows[0]["RealAmount"]) - Convert.ToDecimal(DataSet.Tables[MainTableName].Rows[0]["PTAmount"]);
-        objFile.WriteLine("实收金额:{0,10}  找零:{1,6}", Convert.ToDecimal(DataSet.Tables[MainTableName].Rows[0]["RealAmount"]).ToString("#######.00"), account.ToString("###.00"));
+        decimal decChange = Convert.ToDecimal(DataSet.Tables[MainTableName].Rows[0]["RealAmount"]) - Convert.ToDecimal(DataSet.Tables[MainTableName].Rows[0]["PTAmount"]);
+        objFile.WriteLine("实收金额:{0,10}  找零:{1,6}", Convert.ToDecimal(DataSet.Tables[MainTableName].Rows[0]["RealAmount"]).ToString("#######.00"), decChange.ToString("###.00"));
       }
       else
         objFile.WriteLine("此单据为退货单，请收银员妥善保管!");
@@ -772,8 +772,8 @@ namespace Business.BusinessPOS
                           decimal decQuantity = Convert.ToDecimal(DataSet.Tables[strChildTableName].Rows[tdb.Row]["Quantity"]);
                           decimal decAmount = Convert.ToDecimal(DataSet.Tables[strChildTableName].Rows[tdb.Row]["Amount"]);
                           decimal decPackagRef = Convert.ToDecimal(DataSet.Tables[strChildTableName].Rows[tdb.Row]["PackagRef"]);
-                          string strSQl = "Delete RecipeSheetDetail Where SheetDetailID = '" + DataSet.Tables[strChildTableName].Rows[tdb.Row]["SheetDetailID"].ToString().Replace("'", "''") + "'";
-                          DAP.ExecuteSQL(User.HostName, strSQl);
+                          string strSql = "Delete RecipeSheetDetail Where SheetDetailID = '" + DataSet.Tables[strChildTableName].Rows[tdb.Row]["SheetDetailID"].ToString().Replace("'", "''") + "'";
+                          DAP.ExecuteSQL(User.HostName, strSql);
                           DataSet.Tables[strChildTableName].Rows[tdb.Row].Delete();
                           DataSet.Tables[strChildTableName].AcceptChanges();
                           // 重新计算总金额
@@ -786,8 +786,8 @@ namespace Business.BusinessPOS
                           decimal decAmount = Convert.ToDecimal(DataSet.Tables[strChildTableName].Rows[i]["Amount"]);
                           decimal decTaxAmount = Convert.ToDecimal(DataSet.Tables[strChildTableName].Rows[i]["TaxAmount"]);
 
-                          string strSQl = "Delete OutSheetDetail Where SheetDetailID = '" + DataSet.Tables[strChildTableName].Rows[i]["SheetDetailID"].ToString().Replace("'", "''") + "'";
-                          DAP.ExecuteSQL(User.HostName, strSQl);
+                          string strSql = "Delete OutSheetDetail Where SheetDetailID = '" + DataSet.Tables[strChildTableName].Rows[i]["SheetDetailID"].ToString().Replace("'", "''") + "'";
+                          DAP.ExecuteSQL(User.HostName, strSql);
                           DataSet.Tables[strChildTableName].Rows[tdb.Row].Delete();
                           DataSet.Tables[strChildTableName].AcceptChanges();
 

@@ -26,21 +26,19 @@ namespace Business.BusinessPOS
 		[System.Runtime.InteropServices.DllImport( "SiInterface.dll" )]
 		public extern static int Exit();
 
-		private static string BytesToString(byte[] Byte)
+		private static string BytesToString(byte[] bytes)
 		{
-			System.Text.Encoding Code = System.Text.Encoding.Default;
+			System.Text.Encoding encoding = System.Text.Encoding.Default;
 			int i = 0;
-			for(int k = 0;k < Byte.Length;k++)
-				if(Byte[k] != 0)
+			for(int k = 0;k < bytes.Length;k++)
+				if(bytes[k] != 0)
 					i++;
-			byte[] b1 = new byte[i];
+			byte[] nonZero = new byte[i];
 			i = 0;
-            for (int k = 0; k < Byte.Length; k++)
-                if (Byte[k] != 0)
-                    b1[i++] = Byte[k];
-			string RetVal = Code.GetString(b1);
-			if(RetVal == null) RetVal = "";
-			return RetVal;
+            for (int k = 0; k < bytes.Length; k++)
+                if (bytes[k] != 0)
+                    nonZero[i++] = bytes[k];
+			return encoding.GetString(nonZero);
 		}
 		//获取医保项目限制类型接口
 		public static int _GetApplyFlag(string strmedCode,int icompareFlag,out string strapplyFlag,out string strrecipeMedFlag)
@@ -95,8 +93,7 @@ namespace Business.BusinessPOS
 			if(stropeName != null && stropeName.Trim() != "") OpeName = code.GetBytes(stropeName);
 			if(strrecipeNO != null && strrecipeNO.Trim() != "") RecipeNO = code.GetBytes(strrecipeNO);
 
-			int retVal = InsertMedicineItem_(TradeNO,HiChargeType,ItemID,ItemName,ApplyFlag,unitPrice,quantity,Unit,amount,Form,OpeName,RecipeNO);
-			return retVal;
+			return InsertMedicineItem_(TradeNO,HiChargeType,ItemID,ItemName,ApplyFlag,unitPrice,quantity,Unit,amount,Form,OpeName,RecipeNO);
 		}
 
 		public static int _PreSettle(string strtradeNO, int settleKind, string strbadBillNO, out double ownPay, out double amount, out double icCardPay, out double cashPay)
@@ -107,8 +104,7 @@ namespace Business.BusinessPOS
 
 			if(strtradeNO != null && strtradeNO.Trim() != "") TradeNO = code.GetBytes(strtradeNO);
 			if(strbadBillNO != null && strbadBillNO.Trim() != "") BadBillNO = code.GetBytes(strbadBillNO);
-			int retVal = PreSettle_(TradeNO,settleKind,BadBillNO,out ownPay,out amount,out icCardPay,out cashPay);
-			return retVal;
+			return PreSettle_(TradeNO,settleKind,BadBillNO,out ownPay,out amount,out icCardPay,out cashPay);
 		}
 		public static int _Settle(string strtradeNO, int settleKind, string strbillNO, string strbadBillNO, string stropeName, out double ownPay, out double amount, out double icCardPay, out double cashPay)
 		{
@@ -125,8 +121,7 @@ namespace Business.BusinessPOS
 			if(stropeName != null && stropeName.Trim() != "") OpeName = code.GetBytes(stropeName);
 
 
-			int retVal = Settle_(TradeNO,settleKind,BillNO,BadBillNO,OpeName,out ownPay,out amount,out icCardPay,out cashPay);
-			return retVal;
+			return Settle_(TradeNO,settleKind,BillNO,BadBillNO,OpeName,out ownPay,out amount,out icCardPay,out cashPay);
 		}
 		public static int _MonthCostStat(int opeType,string stryearMonth,string stropeName,out string strorgCode, out string strorgName, out string strbankName, out string strbankAccNO, out int tradeTimes, out double amount, out double icCardPay, out double cashPay, out string strstaterName, out string strstatDate)
 		{
@@ -168,8 +163,7 @@ namespace Business.BusinessPOS
 			fixed (byte* papplyFlag = &applyFlag[0])
 			fixed (byte* precipeMedFlag = &recipeMedFlag[0])
 			{
-				int ret = GetApplyFlag(pmedCode,compareFlag,papplyFlag,precipeMedFlag);
-				return ret;
+				return GetApplyFlag(pmedCode,compareFlag,papplyFlag,precipeMedFlag);
 			}
 			
 		}
@@ -183,8 +177,7 @@ namespace Business.BusinessPOS
 				fixed (byte* pmemoricCode = &memoricCode[0])
 					fixed (byte* pmedMesSet = &medMesSet[0])
 					{
-						int ret = FetchMedicineMes(phiChargeType,pmemoricCode,pmedMesSet);
-						return ret;
+						return FetchMedicineMes(phiChargeType,pmemoricCode,pmedMesSet);
 					}
 			
 			
@@ -204,8 +197,7 @@ namespace Business.BusinessPOS
 				fixed (byte* popeName = &opeName[0])
 					fixed (byte* precipeNO = &recipeNO[0])
 					{
-						int retVal = InsertMedicineItem(ptradeNO, phiChargeType, pitemId, pitemName, papplyFlag, unitPrice, quantity, punit, amount, pform, popeName, precipeNO);
-						return retVal;
+						return InsertMedicineItem(ptradeNO, phiChargeType, pitemId, pitemName, papplyFlag, unitPrice, quantity, punit, amount, pform, popeName, precipeNO);
 					}
 			
 		}

@@ -217,7 +217,7 @@ namespace Business.BusinessPOS
 			int	itemCount=0;//医保药品的条数，期初为0，统计数据集里有多少条是医保药品
 
 			string strOpId=DataSet.Tables[MainTableName].Rows[0]["SheetID"].ToString();
-			string strMedClass,strMedCode,strMedName,strMedIn,strMedSubclass,strMedType,strOpName=User.Name;
+			string strMedClass,strMedCode,strMedName,strMedApplyClass,strMedUnit,strOpName=User.Name;
 			string strMedicineType;
 			double dPrice,dQuantity,dFee;
 			DataRow[] rows;
@@ -241,7 +241,6 @@ namespace Business.BusinessPOS
 					rows=DataSet.Tables["Medicare"].Select("MedID = '"+strMedCode.Replace("'", "''")+"'");
 					if (rows.Length>0)
 					{
-						strMedSubclass=strMedCode;
 						// Fields missing from the Medicare row fall back as follows: name and
 						// medicine type come from the sheet row, fee class becomes "1", apply
 						// class becomes "3", and unit and recipe number become empty.
@@ -252,9 +251,9 @@ namespace Business.BusinessPOS
 						else
 							strMedName="";
 						if(rows[0]["MedUnit"]!=DBNull.Value)
-							strMedType=rows[0]["MedUnit"].ToString();
+							strMedUnit=rows[0]["MedUnit"].ToString();
 						else
-							strMedType="";
+							strMedUnit="";
 						if(rows[0]["MediType"]!=DBNull.Value)
 							strMedicineType=rows[0]["MediType"].ToString();
 						else if(dr["MediType"]!=DBNull.Value)
@@ -266,9 +265,9 @@ namespace Business.BusinessPOS
 						else
 							strMedClass="1";
 						if(rows[0]["MedApplyClass"]!=DBNull.Value)
-							strMedIn=rows[0]["MedApplyClass"].ToString();
+							strMedApplyClass=rows[0]["MedApplyClass"].ToString();
 						else
-							strMedIn="3";
+							strMedApplyClass="3";
 						if(rows[0]["MedRecipe"]!=DBNull.Value)
 							strRecipeNo=rows[0]["MedRecipe"].ToString();
 						else
@@ -286,9 +285,9 @@ namespace Business.BusinessPOS
 							dQuantity=-dQuantity;
 							dFee=-dFee;
 						}
-						iRet=Medicare._InsertMedicineItem(strOpId,strMedClass, strMedSubclass,
-							strMedName, strMedIn, dPrice,
-							dQuantity, strMedType, dFee,
+						iRet=Medicare._InsertMedicineItem(strOpId,strMedClass, strMedCode,
+							strMedName, strMedApplyClass, dPrice,
+							dQuantity, strMedUnit, dFee,
 							strMedicineType, strOpName,strRecipeNo);
 					}				
 				}
@@ -314,9 +313,9 @@ namespace Business.BusinessPOS
 						iRed=-1;
 					else
 						iRed=0;
-					double	dSumFee,dFeeTak,dFcash,dFaccount;
-					iRet=Medicare._Settle(strOpId,iRed,strOpId,"",strOpName,out dSumFee,
-						out dFcash, out dFaccount, out dFeeTak);
+					double	dOwnPay,dCashPay,dAmount,dICCardPay;
+					iRet=Medicare._Settle(strOpId,iRed,strOpId,"",strOpName,out dOwnPay,
+						out dAmount, out dICCardPay, out dCashPay);
 
 				}
 				catch(Exception err)

@@ -109,7 +109,7 @@ namespace Business.BusinessPOS
 		}
 
 		private bool GetTempQuantity(string sProductID,string sBatNo,string sStorehouseID,
-			decimal d, string sSheetDetailID,bool bIsRed)
+			decimal dQuantity, string sSheetDetailID,bool bIsRed)
 		{
 			try
 			{
@@ -117,7 +117,7 @@ namespace Business.BusinessPOS
 				string strBalQuantity;   //库存数量
 				decimal used;
 				decimal dLeft;//库存数量 - 已开单数量
-				decimal Temp;
+				decimal dNeeded;
 				string sSheetID = DataSet.Tables[MainTableName].Rows[0]["SheetID"].ToString();
 				if(bIsRed)
 				{
@@ -139,7 +139,7 @@ namespace Business.BusinessPOS
 					Object objUsedValue = DAP.GetFieldValue(Sys.User.HostName,strBalQuantity);
 					if(objUsedValue == null)return false;//为退货单都是负数只需要判断 退货大于原订单数量 即可
 					used = Convert.ToDecimal(objUsedValue);
-					if(d > used)
+					if(dQuantity > used)
 					{
 						MessageBox.Show("商品编号为：" + sProductID + "的退货数量大于在原单据: " + sOutSheetID 
 							+ "中的数量: " + Sys.SysOption.GetFormatValue("Quantity",used), "提示",
@@ -189,10 +189,10 @@ namespace Business.BusinessPOS
 					dLeft = Convert.ToDecimal(objBalQuantity) - used;
 
 					if(bIsRed)
-						Temp = used - d;
+						dNeeded = used - dQuantity;
 					else
-						Temp = used + d;
-					if(Convert.ToDecimal(objBalQuantity) >= Temp)
+						dNeeded = used + dQuantity;
+					if(Convert.ToDecimal(objBalQuantity) >= dNeeded)
 						return true;
 					else
 					{

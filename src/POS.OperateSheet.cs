@@ -26,7 +26,7 @@ namespace Business.BusinessPOS
 			if (bPrintOrAcc) return;				//在结算或打印过程中
 			try
 			{
-				string sTemp = tBProductCode.Text.Trim();
+				string sOutSheetID = tBProductCode.Text.Trim();
 				if (!SelectOutSheet(true)) return;							//使用该功能选择入账退货单据
 				bReturnOutSheet=true;
 				if(!Convert.ToBoolean(DataSet.Tables[MainTableName].Rows[0]["IsAcc"]))
@@ -55,8 +55,8 @@ namespace Business.BusinessPOS
 				}
 				
 				//取临时变量
-				DataTable dt = DataSet.Tables[strChildTableName].Copy();
-				DataTable dt1 = DataSet.Tables[MainTableName].Copy();
+				DataTable dtDetail = DataSet.Tables[strChildTableName].Copy();
+				DataTable dtMain = DataSet.Tables[MainTableName].Copy();
 
 				//清空单据数据
 				DataSet.Tables[strChildTableName].Clear();
@@ -67,21 +67,21 @@ namespace Business.BusinessPOS
 				string sSheetID = DataSet.Tables[MainTableName].Rows[0]["SheetID"].ToString();
 				
 				//修改single主表数据
-				dt1.Rows[0].BeginEdit();
-				dt1.Rows[0]["SheetID"] = sSheetID;
-				dt1.Rows[0]["SheetDate"] = User.DDate;
-				dt1.Rows[0]["Operator"] = User.Name;
-				dt1.Rows[0]["Computer"] = User.HostName;
+				dtMain.Rows[0].BeginEdit();
+				dtMain.Rows[0]["SheetID"] = sSheetID;
+				dtMain.Rows[0]["SheetDate"] = User.DDate;
+				dtMain.Rows[0]["Operator"] = User.Name;
+				dtMain.Rows[0]["Computer"] = User.HostName;
 				
-				dt1.Rows[0]["OutSheetID"] = sTemp;
-				dt1.Rows[0]["IsAcc"]=0;
-				dt1.Rows[0]["IsRed"]=true;
-				dt1.Rows[0]["Remark"]="前台销售退货 原单号 "+ sTempSheetIDReturn;
-				dt1.Rows[0].EndEdit();
+				dtMain.Rows[0]["OutSheetID"] = sOutSheetID;
+				dtMain.Rows[0]["IsAcc"]=0;
+				dtMain.Rows[0]["IsRed"]=true;
+				dtMain.Rows[0]["Remark"]="前台销售退货 原单号 "+ sTempSheetIDReturn;
+				dtMain.Rows[0].EndEdit();
 			
-				foreach(DataColumn dc in DataSet.Tables[MainTableName].Columns) DataSet.Tables[MainTableName].Rows[0][dc.ColumnName] = dt1.Rows[0][dc.ColumnName];
+				foreach(DataColumn dc in DataSet.Tables[MainTableName].Columns) DataSet.Tables[MainTableName].Rows[0][dc.ColumnName] = dtMain.Rows[0][dc.ColumnName];
 				DataSet.Tables[MainTableName].Rows[0]["PrintCount"] = 0;
-				foreach(DataRow dr in dt.Rows)
+				foreach(DataRow dr in dtDetail.Rows)
 				{
 					dr.BeginEdit();
 					dr["SheetID"] = sSheetID;
@@ -90,13 +90,13 @@ namespace Business.BusinessPOS
 				}
 
 				//加入新单据流水
-				for(int i=0; i<dt.Rows.Count; i++ )
+				for(int i=0; i<dtDetail.Rows.Count; i++ )
 				{
-					DataRow drWindow = DataSet.Tables[strChildTableName].NewRow();
-					foreach(DataColumn dc in DataSet.Tables[strChildTableName].Columns) drWindow[dc.ColumnName] =dt.Rows[i][dc.ColumnName];
-					drWindow["OutSheetID"]=sTemp;
-					drWindow["SN"]=DAP.GetSerialNumber(User.HostName,"OutSheetDetail");
-					DataSet.Tables[strChildTableName].Rows.Add(drWindow);
+					DataRow drDetail = DataSet.Tables[strChildTableName].NewRow();
+					foreach(DataColumn dc in DataSet.Tables[strChildTableName].Columns) drDetail[dc.ColumnName] =dtDetail.Rows[i][dc.ColumnName];
+					drDetail["OutSheetID"]=sOutSheetID;
+					drDetail["SN"]=DAP.GetSerialNumber(User.HostName,"OutSheetDetail");
+					DataSet.Tables[strChildTableName].Rows.Add(drDetail);
 				}
 				if (DataSet.Tables[strChildTableName].Columns.Contains("Quantity"))
 				{
@@ -127,23 +127,22 @@ namespace Business.BusinessPOS
 		/// 分单选择部分单据
 		/// </summary>
 		/// <param name="SheetID"></param>
-		/// <param name="d"> 1、2、3 </param>
+		/// <param name="dPart"> 1、2、3 </param>
 		/// <returns></returns>
-		public string GetPartSheetID(string SheetID, decimal d)
+		public string GetPartSheetID(string SheetID, decimal dPart)
 		{
 			if( SheetID == null )return "";     //无效的标准ID
 
 			SheetID = SheetID.Trim();           
 			if( SheetID == "" )return "";       //无效的标准ID
 
-			int i = Convert.ToInt32(d);
+			int i = Convert.ToInt32(dPart);
 			if( i < 1 || i > 3 ) return "";     //无效的ID部分号
 
-			string[] ss = SheetID.Split('-');
-			if( i > ss.Length ) return "";      //无效的ID部分号
+			string[] parts = SheetID.Split('-');
+			if( i > parts.Length ) return "";      //无效的ID部分号
 
-			string sReturn = ss[i-1].Trim();    //指定的部分ID
-			return sReturn;
+			return parts[i-1].Trim();    //指定的部分ID
 		}
 		#endregion
 
@@ -604,8 +603,8 @@ namespace Business.BusinessPOS
 					DataSet.Tables[MainTableName].Columns.Contains("SumWeight"))
 				{
 					int iQuantity = Convert.ToInt32(DataSet.Tables[MainTableName].Rows[0]["Quantity"]);
-					decimal dPrice = Convert.ToDecimal(DataSet.Tables[MainTableName].Rows[0]["Weight"]);
-					DataSet.Tables[MainTableName].Rows[0]["SumWeight"] = iQuantity * dPrice;
+					decimal dWeight = Convert.ToDecimal(DataSet.Tables[MainTableName].Rows[0]["Weight"]);
+					DataSet.Tables[MainTableName].Rows[0]["SumWeight"] = iQuantity * dWeight;
 				}
 			}
 			catch
